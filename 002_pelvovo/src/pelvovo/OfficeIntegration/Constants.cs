@@ -1,0 +1,11 @@
+using System.Reflection;
+
+namespace pelvovo.OfficeIntegration
+{
+    class Constants
+    {
+        public const string InterfaceName = "pelvovo";
+        public const string AssemblyName = "myPBX";
+       
+    }
+}

@@ -1,0 +1,16 @@
+namespace pelvovo.RemoteMedia
+{
+    public interface IVideo
+    {
+        /// <summary>
+        /// Restores the video window when it is minimized.
+        /// </summary>
+        void UnminimizeVideo();
+        void ShowWebcamWindow();
+        void HideWebcamWindow();
+        void SetWebcamId(int Id);
+        void ShowVideoConfiguration();
+
+        void videoTestMode();
+    }
+}
