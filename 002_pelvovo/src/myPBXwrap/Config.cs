@@ -475,7 +475,7 @@ namespace myPBXwrap
             this.parent.config.VideoProxy = this.videoProxy.Text;
 
             // Save Hotkey Action
-            parent.config.HotKeyAction = this.HotkeyActionCombo.SelectedIndex == 1 ? HotkeyAction.SHOW : HotkeyAction.PASTE;
+            parent.config.HotKeyAction = this.HotkeyActionCombo.SelectedIndex == 1 ? HotkeyAction.SHOW : HotkeyAction.COPY;
             DialogResult = DialogResult.OK;
             // The last item is the "none" entry whatever its label, so it is stored as "" rather
             // than its text. The constructor maps "" back to that entry on the next open.
@@ -873,6 +873,7 @@ namespace myPBXwrap
             this.DockingCombo.Name = "DockingCombo";
             this.DockingCombo.Size = new System.Drawing.Size(361, 21);
             this.DockingCombo.TabIndex = 27;
+            this.DockingCombo.SelectedIndexChanged += new System.EventHandler(this.DockingCombo_SelectedIndexChanged);
             // 
             // lblDocking
             // 
@@ -965,6 +966,7 @@ namespace myPBXwrap
             this.LanguageCombo.Name = "LanguageCombo";
             this.LanguageCombo.Size = new System.Drawing.Size(361, 21);
             this.LanguageCombo.TabIndex = 19;
+            this.LanguageCombo.SelectedIndexChanged += new System.EventHandler(this.LanguageCombo_SelectedIndexChanged);
             // 
             // lblLanguage
             // 

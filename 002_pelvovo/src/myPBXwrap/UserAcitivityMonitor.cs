@@ -6,14 +6,6 @@ using System.Windows.Forms;
 // BEGIN IGNORE PMD 
 namespace myPBXwrap
 {
-	delegate void UserActivityChangedHandler(object sender, EventArgs args);
-	class UserActivityChangedEventArgs : EventArgs
-	{
-		public readonly bool Active;
-
-		public UserActivityChangedEventArgs(bool active) => this.Active = active;
-	}
-
 	class UserAcitivityMonitor
 	{
 		private const double DEFAULT_INTERVAL = 3000;
