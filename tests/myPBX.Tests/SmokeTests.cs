@@ -5,6 +5,10 @@ namespace myPBX.Tests
     public class SmokeTests
     {
         [Fact]
-        public void Trace() { new pelvovo.Common.FileTrace("/tmp/x", false).Trace("a"); }
+        public void Trace()
+        {
+            var app = Ui.Run(() => new myPBXwrap.myPBXWrapperApplication());
+            Assert.NotNull(app.mainForm);
+        }
     }
 }

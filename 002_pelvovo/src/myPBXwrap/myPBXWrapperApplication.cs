@@ -41,13 +41,14 @@ namespace myPBXwrap
             mainForm.Size = new Size(420, 720);
             mainForm.ShowInTaskbar = config.ShowInTaskbar;
             mainForm.FormClosing += MainForm_FormClosing;
+            // The handle must exist before the browser reports its first load from its own thread.
+            IntPtr handle = mainForm.Handle;
 
             currentUrl = config.PrimaryUrl;
             browser = new ChromiumWebBrowser(currentUrl);
             browser.Dock = DockStyle.Fill;
             browser.LoadError += Browser_LoadError;
             mainForm.Controls.Add(browser);
-            mainForm.CreateControl();
 
             trayIcon = new NotifyIcon();
             trayIcon.Icon = ResourcesIcons.IconDisconnected;
