@@ -1,0 +1,14 @@
+namespace pelvovo.RemoteMedia
+{
+    /// <summary>
+    /// A window or desktop that can be shared, as the collaboration library lists it.
+    /// </summary>
+    public class Application
+    {
+        public int Hwnd { get; set; }
+        public int is_desktop { get; set; }
+        public string FriendlyName { get; set; }
+        public bool shared { get; set; }
+        public bool selected { get; set; }
+    }
+}
