@@ -5,6 +5,13 @@ namespace pelvovo.RemoteMedia
     /// </summary>
     public class Application
     {
+        public Application(int hwnd, string friendlyName, int isDesktop)
+        {
+            Hwnd = hwnd;
+            FriendlyName = friendlyName;
+            is_desktop = isDesktop;
+        }
+
         public int Hwnd { get; set; }
         public int is_desktop { get; set; }
         public string FriendlyName { get; set; }

@@ -5,6 +5,13 @@ namespace pelvovo.RemoteMedia
     /// </summary>
     public class Participant
     {
+        public Participant(string senderName, int senderId, int conference)
+        {
+            SenderName = senderName;
+            SenderId = senderId;
+            Conference = conference;
+        }
+
         public int SenderId { get; set; }
         public int Conference { get; set; }
         public string SenderName { get; set; }
