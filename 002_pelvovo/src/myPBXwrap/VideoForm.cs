@@ -14,26 +14,18 @@ namespace myPBXwrap
     {
         private pelvovo.RemoteMedia.IVideoDisplayUser user;
         private Panel[] videoPanels;
-        private bool[] activePanels;
+        private bool[] activePanels = new bool[4];
         /// <summary>
         /// Native size of each panel's video and of the local video; the panels keep their
         /// aspect ratio inside the window.
         /// </summary>
-        private Size[] videoSizes;
-        private Size previewSize;
+        private Size[] videoSizes = { new Size(320, 240), new Size(320, 240), new Size(320, 240), new Size(320, 240) };
+        private Size previewSize = new Size(320, 240);
 
         public VideoForm()
         {
             user = null;
             InitializeComponent();
-            videoPanels = new Panel[] { videoPanel0, videoPanel1, videoPanel2, videoPanel3 };
-            activePanels = new bool[videoPanels.Length];
-            videoSizes = new Size[videoPanels.Length];
-            for (int i = 0; i < videoSizes.Length; i++)
-            {
-                videoSizes[i] = new Size(320, 240);
-            }
-            previewSize = new Size(320, 240);
 
             ((pelvovo.RemoteMedia.IVideoDisplay)this).LoadLanguage();
 
@@ -303,6 +295,7 @@ namespace myPBXwrap
             this.videoPanel1 = new System.Windows.Forms.Panel();
             this.videoPanel2 = new System.Windows.Forms.Panel();
             this.videoPanel3 = new System.Windows.Forms.Panel();
+            this.videoPanels = new System.Windows.Forms.Panel[] { this.videoPanel0, this.videoPanel1, this.videoPanel2, this.videoPanel3 };
             this.SuspendLayout();
             this.previewPanel.BackColor = System.Drawing.Color.DarkGray;
             this.previewPanel.Name = "previewPanel";
@@ -313,8 +306,6 @@ namespace myPBXwrap
             // 
             // VideoForm
             // 
-            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.BackColor = System.Drawing.Color.Black;
             this.ClientSize = new System.Drawing.Size(640, 480);
             this.Controls.Add(this.previewPanel);
