@@ -59,3 +59,32 @@ namespace myPBX.Tests
         }
     }
 }
+
+namespace myPBX.Tests
+{
+    /// <summary>
+    /// The program's settings key, emptied and filled for a test.
+    /// </summary>
+    static class Settings
+    {
+        public const string Key = "Software\\pelvovo\\myPBX";
+
+        public static void Reset(params object[] nameValuePairs)
+        {
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(Key, false);
+            using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Key))
+                for (int i = 0; i < nameValuePairs.Length; i += 2)
+                    key.SetValue((string)nameValuePairs[i], nameValuePairs[i + 1]);
+        }
+
+        /// <summary>
+        /// A page file the browser stand-in can load, with its title.
+        /// </summary>
+        public static string Page(string title)
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "myPBX-" + title + ".htm");
+            System.IO.File.WriteAllText(path, "<html><head><title>" + title + "</title></head><body></body></html>");
+            return new Uri(path).AbsoluteUri;
+        }
+    }
+}
