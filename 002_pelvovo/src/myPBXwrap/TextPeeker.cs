@@ -25,3 +25,70 @@ namespace myPBXwrap
         void WndProc(ref Message m);
     }
 }
+
+namespace myPBXwrap
+{
+    /// <summary>
+    /// Gets the selected text of the foreground window: copies it with Ctrl+C and takes it from
+    /// the clipboard when the registered window is told of the change.
+    /// </summary>
+    public class TextPeeker : ITextPeeker
+    {
+        private readonly ITextPeekerUser user;
+        private readonly pelvovo.Common.ITrace trace;
+        private IntPtr handle;
+        private bool waiting;
+
+        public bool Initialized { get; private set; }
+
+        public TextPeeker(ITextPeekerUser user, pelvovo.Common.ITrace trace)
+        {
+            this.user = user;
+            this.trace = trace;
+        }
+
+        public void RegisterHandle(IntPtr Handle)
+        {
+            try
+            {
+                handle = Handle;
+                Initialized = User32.AddClipboardFormatListener(Handle);
+            }
+            catch (Exception ex)
+            {
+                trace.Trace("TextPeeker: RegisterHandle failed: {0}", ex.Message);
+            }
+        }
+
+        public void DeregisterHandle()
+        {
+            if (Initialized)
+                User32.RemoveClipboardFormatListener(handle);
+            Initialized = false;
+        }
+
+        public void Close()
+        {
+            DeregisterHandle();
+        }
+
+        public void StartGetText()
+        {
+            if (Initialized)
+            {
+                waiting = true;
+                SendKeys.SendWait("^c");
+            }
+        }
+
+        public void WndProc(ref Message m)
+        {
+            if (m.Msg == User32.WM_CLIPBOARDUPDATE && waiting)
+            {
+                waiting = false;
+                if (Clipboard.ContainsText())
+                    user.GotText(Clipboard.GetText());
+            }
+        }
+    }
+}

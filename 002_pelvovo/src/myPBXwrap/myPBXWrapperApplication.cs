@@ -1,14 +1,17 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using CefSharp;
 using CefSharp.WinForms;
 using myPBXwrap.lang;
 using myPBXwrap.Properties;
 using pelvovo.Common;
+using pelvovo.DomStorage;
 
 namespace myPBXwrap
 {
@@ -16,8 +19,11 @@ namespace myPBXwrap
     /// The program: owns the main window with the browser on the PBX page, the tray icon and the
     /// subsystems, and serves the page's calls that ctiWinFormContainer hands on.
     /// </summary>
-    public class myPBXWrapperApplication : ITranslation
+    public class myPBXWrapperApplication : ITranslation, ITextPeekerUser
     {
+        const int HotKeyId = 1;
+        const int LoadRetryDelay = 2000;
+
         public Configuration config;
         internal ITrace trace;
         internal Form mainForm;
@@ -26,7 +32,19 @@ namespace myPBXwrap
         internal Config configDialog;
         private MenuItem menuConfig;
         private MenuItem menuExit;
-        private string currentUrl;
+        private MenuItem menuSoftwarephone;
+        internal string currentUrl;
+        internal IDomStorage storage;
+        internal SoftwarephoneLauncher softwarephone;
+        internal UserAcitivityMonitor activityMonitor;
+        internal ITextPeeker textPeeker;
+        internal string username;
+        internal string password;
+        internal string domain;
+        internal string deviceId;
+        private string searchNameAttr;
+        private string searchNumberAttr;
+        private string searchDetailAttr;
 
         public myPBXWrapperApplication()
         {
@@ -35,7 +53,9 @@ namespace myPBXwrap
             trace.Trace("myPBX: start, version {0}", Application.ProductVersion);
             SetCulture(config.Language);
 
-            mainForm = new Form();
+            storage = new DomStorage(Configuration.RegistryPath + "\\DomStorage", trace);
+
+            mainForm = new MainForm(this);
             mainForm.Text = "myPBX";
             mainForm.Icon = ResourcesIcons.IconDisconnected;
             mainForm.Size = new Size(420, 720);
@@ -57,7 +77,32 @@ namespace myPBXwrap
             menuConfig = trayIcon.ContextMenu.MenuItems.Add(Resources.menuConfig, (s, e) => ShowConfig());
             menuExit = trayIcon.ContextMenu.MenuItems.Add(Resources.menuExit, (s, e) => Exit());
             trayIcon.DoubleClick += (s, e) => Show();
+
+            softwarephone = new SoftwarephoneLauncher(trace, config.SoftwarephonePath, config.SoftwarephoneConfigurationPath);
+            if (softwarephone.CanStartConfiguration)
+            {
+                menuSoftwarephone = new MenuItem(Resources.menuSoftwarephone, (s, e) => softwarephone.StartConfiguration());
+                trayIcon.ContextMenu.MenuItems.Add(0, menuSoftwarephone);
+            }
             trayIcon.Visible = true;
+
+            if (config.AutoAppearOffline > 0)
+            {
+                activityMonitor = new UserAcitivityMonitor();
+                activityMonitor.UserActivityChanged += (s, e) => InvokeScript("pelvovo_user_active", new object[] { e.IsActive }, false);
+            }
+
+            textPeeker = new TextPeeker(this, trace);
+            textPeeker.RegisterHandle(mainForm.Handle);
+            try
+            {
+                if (config.HotKey != 0 && !User32.RegisterHotKey(mainForm.Handle, HotKeyId, config.HotKeyMod, config.HotKey))
+                    trace.Trace("myPBX: hotkey {0}/{1} not registered", config.HotKey, config.HotKeyMod);
+            }
+            catch (Exception ex)
+            {
+                trace.Trace("myPBX: hotkey registration failed: {0}", ex.Message);
+            }
         }
 
         /// <summary>
@@ -65,8 +110,55 @@ namespace myPBXwrap
         /// </summary>
         public void Start()
         {
-            if (!config.StartMinimized)
+            if (config.Docking != DockingMode.DOCK_NONE)
+            {
+                Rectangle area = Screen.PrimaryScreen.WorkingArea;
+                mainForm.StartPosition = FormStartPosition.Manual;
+                mainForm.Bounds = new Rectangle(config.Docking == DockingMode.DOCK_LEFT ? area.Left : area.Right - mainForm.Width, area.Top, mainForm.Width, area.Height);
+            }
+            // Docked windows do not start minimized.
+            if (!config.StartMinimized || config.Docking != DockingMode.DOCK_NONE)
                 mainForm.Show();
+        }
+
+        /// <summary>
+        /// The main window's messages: the hotkey, then the activity monitor and the text peeker.
+        /// </summary>
+        internal void WndProc(ref Message m)
+        {
+            if (m.Msg == User32.WM_HOTKEY && (int)m.WParam == HotKeyId)
+            {
+                trace.Trace("myPBX: hotkey, action {0}", config.HotKeyAction);
+                if (config.HotKeyAction == HotkeyAction.SHOW)
+                    Show();
+                else
+                    textPeeker.StartGetText();
+            }
+            if (activityMonitor != null)
+                activityMonitor.WndProc(ref m);
+            if (textPeeker != null)
+                textPeeker.WndProc(ref m);
+        }
+
+        public void GotText(string text)
+        {
+            InvokeScript("pelvovo_paste_number", new object[] { text }, true);
+        }
+
+        /// <summary>
+        /// Calls a page function on the UI thread, showing the window first when asked.
+        /// </summary>
+        public void InvokeScript(string method, object[] args, bool show)
+        {
+            mainForm.BeginInvoke(new dInvokeScript(ExecuteScript), method, args, show);
+        }
+
+        private void ExecuteScript(string method, object[] args, bool show)
+        {
+            trace.Trace("myPBX: page {0}", method);
+            if (show)
+                Show();
+            browser.ExecuteScriptAsync(method, args);
         }
 
         /// <summary>
@@ -76,7 +168,8 @@ namespace myPBXwrap
         private void Browser_LoadError(object sender, LoadErrorEventArgs e)
         {
             trace.Trace("myPBX: load of {0} failed: {1}", e.FailedUrl, e.ErrorText);
-            mainForm.BeginInvoke((MethodInvoker)delegate
+            // A short pause, so two unreachable URLs are not retried in a tight loop.
+            Task.Delay(LoadRetryDelay).ContinueWith(t => mainForm.BeginInvoke((MethodInvoker)delegate
             {
                 string other = currentUrl == config.PrimaryUrl ? config.SecondaryUrl : config.PrimaryUrl;
                 if (e.FailedUrl != currentUrl || string.IsNullOrWhiteSpace(other))
@@ -84,7 +177,7 @@ namespace myPBXwrap
                 currentUrl = other;
                 trace.Trace("myPBX: loading {0}", currentUrl);
                 browser.Load(currentUrl);
-            });
+            }));
         }
 
         private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
@@ -106,6 +199,166 @@ namespace myPBXwrap
             if (mainForm.WindowState == FormWindowState.Minimized)
                 mainForm.WindowState = FormWindowState.Normal;
             mainForm.Activate();
+        }
+
+        public void Focus(string title)
+        {
+            foreach (Form form in Application.OpenForms)
+            {
+                if (form.Text == title)
+                {
+                    form.Activate();
+                    return;
+                }
+            }
+        }
+
+        public void LoadStarted()
+        {
+        }
+
+        public void LoadComplete()
+        {
+            if (!config.StartMinimized)
+                Show();
+        }
+
+        public void SetActive(bool active)
+        {
+            trayIcon.Icon = active ? ResourcesIcons.IconConnected : ResourcesIcons.IconDisconnected;
+            if (activityMonitor == null)
+                return;
+            try
+            {
+                if (active)
+                    activityMonitor.Start(mainForm.Handle, config.AutoAppearOffline * 60000);
+                else
+                    activityMonitor.Stop();
+            }
+            catch (Exception ex)
+            {
+                trace.Trace("myPBX: user activity monitor failed: {0}", ex.Message);
+            }
+        }
+
+        public void Credentials(string username, string password)
+        {
+            this.username = username;
+            this.password = password;
+            storage.Save("DefaultUsername", username);
+            storage.Save("DefaultPassword", password);
+            ConfigureSoftwarephone();
+        }
+
+        public string DefaultUsername()
+        {
+            return storage.Load("DefaultUsername");
+        }
+
+        public string DefaultPassword()
+        {
+            return storage.Load("DefaultPassword");
+        }
+
+        public void SessionInfo(string domain)
+        {
+            this.domain = domain;
+            ConfigureSoftwarephone();
+        }
+
+        public void SetDevice(string id, string name, bool noRemoteVideo)
+        {
+            deviceId = noRemoteVideo ? null : id;
+        }
+
+        private void ConfigureSoftwarephone()
+        {
+            if (config.SoftwarephoneAutostart)
+                softwarephone.SetConfiguration(domain, Host(config.PrimaryUrl), Host(config.SecondaryUrl), username + config.SoftwarephoneDevicePostfix, password);
+        }
+
+        private static string Host(string url)
+        {
+            Uri uri;
+            return Uri.TryCreate(url, UriKind.Absolute, out uri) ? uri.Host : null;
+        }
+
+        public bool SupportsExternalApplication()
+        {
+            return !string.IsNullOrWhiteSpace(config.ExternalApplicationPath);
+        }
+
+        public string GetExternalApplicationName()
+        {
+            return config.ExternalApplicationName;
+        }
+
+        public void OpenExternalApplication(string number, string uri, string display, string conf, string international, string national)
+        {
+            if (!SupportsExternalApplication())
+                return;
+            string parameters = (config.ExternalApplicationParameters ?? "").Replace("{number}", number).Replace("{uri}", uri)
+                .Replace("{display}", display).Replace("{conf}", conf).Replace("{international}", international).Replace("{national}", national);
+            try
+            {
+                trace.Trace("myPBX: start {0} {1}", config.ExternalApplicationPath, parameters);
+                Process.Start(config.ExternalApplicationPath, parameters);
+            }
+            catch (Exception ex)
+            {
+                trace.Trace("myPBX: external application failed: {0}", ex.Message);
+            }
+        }
+
+        public void TriggerExternalApplication(string number, string uri, string display, string conf, string international, string national)
+        {
+            if (config.ExternalApplicationAutostart)
+                OpenExternalApplication(number, uri, display, conf, international, national);
+        }
+
+        public void SetSearchConfig(string name_attr, string number_attr, string detail_attr)
+        {
+            searchNameAttr = name_attr;
+            searchNumberAttr = number_attr;
+            searchDetailAttr = detail_attr;
+        }
+
+        /// <summary>
+        /// Searches the Outlook contacts whose full name contains the text.
+        /// </summary>
+        public void SearchContacts(string search_string)
+        {
+            if (!config.OutlookSearchEnabled)
+                return;
+            try
+            {
+                var result = new XElement("result");
+                dynamic outlook = Microsoft.VisualBasic.Interaction.CreateObject("Outlook.Application");
+                // 10: the default contacts folder.
+                foreach (dynamic contact in outlook.GetNamespace("MAPI").GetDefaultFolder(10).Items)
+                {
+                    string fullName = contact.FullName;
+                    if (fullName == null || fullName.IndexOf(search_string, StringComparison.OrdinalIgnoreCase) < 0)
+                        continue;
+                    string number = contact.BusinessTelephoneNumber;
+                    if (string.IsNullOrEmpty(number))
+                        number = contact.MobileTelephoneNumber;
+                    if (string.IsNullOrEmpty(number))
+                        number = contact.HomeTelephoneNumber;
+                    result.Add(new XElement("contact", new XAttribute(searchNameAttr, fullName),
+                        new XAttribute(searchNumberAttr, number ?? ""), new XAttribute(searchDetailAttr, (string)contact.CompanyName ?? "")));
+                }
+                SearchComplete(result.ToString(SaveOptions.DisableFormatting));
+            }
+            catch (Exception ex)
+            {
+                trace.Trace("myPBX: contact search failed: {0}", ex.Message);
+            }
+        }
+
+        public void SearchComplete(string result)
+        {
+            InvokeScript("pelvovo_search_complete", new object[] { result }, false);
         }
 
         public void ShowConfig()
@@ -164,6 +417,8 @@ namespace myPBXwrap
             SetCulture(language);
             menuConfig.Text = Resources.menuConfig;
             menuExit.Text = Resources.menuExit;
+            if (menuSoftwarephone != null)
+                menuSoftwarephone.Text = Resources.menuSoftwarephone;
             if (configDialog != null && !configDialog.IsDisposed)
                 configDialog.LoadLanguage();
         }
@@ -194,15 +449,45 @@ namespace myPBXwrap
         public void Close()
         {
             trace.Trace("myPBX: close");
+            try
+            {
+                User32.UnregisterHotKey(mainForm.Handle, HotKeyId);
+            }
+            catch (Exception ex)
+            {
+                trace.Trace("myPBX: hotkey release failed: {0}", ex.Message);
+            }
+            SetActive(false);
+            textPeeker.Close();
+            softwarephone.Close();
             trayIcon.Visible = false;
             trayIcon.Dispose();
+            mainForm.Dispose();
         }
 
         public void Exit()
         {
             Close();
-            mainForm.Dispose();
             Application.Exit();
+        }
+    }
+
+    /// <summary>
+    /// The main window; hands its messages to the program.
+    /// </summary>
+    class MainForm : Form
+    {
+        private readonly myPBXWrapperApplication app;
+
+        public MainForm(myPBXWrapperApplication app)
+        {
+            this.app = app;
+        }
+
+        protected override void WndProc(ref Message m)
+        {
+            app.WndProc(ref m);
+            base.WndProc(ref m);
         }
     }
 }
