@@ -12,36 +12,38 @@ namespace myPBX.Tests
 {
     public class NotificationTests : IDisposable
     {
-        /// <summary>
-        /// Stands in for the notifications' user; records each callback as "id message".
-        /// </summary>
-        class User : IDesktopNotificationUser
-        {
-            public List<string> Calls = new List<string>();
+        readonly myPBXwrap.myPBXWrapperApplication app;
+        readonly IDesktopNotificationManager manager;
 
-            public void NotificationCallback(int id, string message)
+        /// <summary>
+        /// The callbacks that reached the page, as "id message".
+        /// </summary>
+        List<string> Calls
+        {
+            get
             {
-                Calls.Add(id + " " + message);
+                Ui.Run(() => { });
+                lock (app.browser.ExecutedScripts)
+                    return app.browser.ExecutedScripts.Where(c => c.Key == "pelvovo_notification_callback").Select(c => c.Value[0] + " " + c.Value[1]).ToList();
             }
         }
 
-        readonly User user = new User();
-        readonly IDesktopNotificationManager manager;
-
         public NotificationTests()
         {
-            manager = Ui.Run(() => (IDesktopNotificationManager)new DesktopNotificationManager(user, new FileTrace(Path.GetTempPath(), false)));
+            Settings.Reset();
+            app = Ui.Run(() => new myPBXwrap.myPBXWrapperApplication());
+            manager = app.notifications;
             Ui.Run(() => manager.SetPosition(DektopNotificationPosition.TopLeft));
         }
 
         public void Dispose()
         {
-            Ui.Run(() => manager.RemoveAll());
+            Ui.Run(() => app.Close());
         }
 
         static Form Window(string title)
         {
-            return Ui.Run(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => !f.IsDisposed && f.Visible && f.Controls["title"].Text == title));
+            return Ui.Run(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => !f.IsDisposed && f.Visible && f.Controls["title"]?.Text == title));
         }
 
         static void Click(Form window, string control)
@@ -77,7 +79,7 @@ namespace myPBX.Tests
             Click(callWindow, "acceptButton");
             Click(callWindow, "rejectButton");
             Click(callWindow, "title");
-            Assert.Equal(new[] { text + " open", call + " accept", call + " reject", call + " open call" }, user.Calls);
+            Assert.Equal(new[] { text + " open", call + " accept", call + " reject", call + " open call" }, Calls);
 
             // Without reject message the call window hides that button.
             Ui.Run(() => manager.Add("Call2", "", false, null, "accept", null, null));
@@ -85,7 +87,7 @@ namespace myPBX.Tests
 
             Click(textWindow, "closeButton");
             Assert.True(Ui.Run(() => textWindow.IsDisposed));
-            Assert.Equal(4, user.Calls.Count);
+            Assert.Equal(4, Calls.Count);
         }
 
         [Fact]
@@ -106,11 +108,11 @@ namespace myPBX.Tests
             Click(window3, "noteButton");
             Click(window3, "otfButton");
             Click(window3, "idsButton");
-            Assert.Equal(new[] { first + " visibility presence", third + " vis3 note", third + " vis3 otf", third + " vis3 ids" }, user.Calls);
+            Assert.Equal(new[] { first + " visibility presence", third + " vis3 note", third + " vis3 otf", third + " vis3 ids" }, Calls);
 
             Click(window3, "closeButton");
             Assert.True(Ui.Run(() => window3.IsDisposed));
-            Assert.Equal(4, user.Calls.Count);
+            Assert.Equal(4, Calls.Count);
         }
 
         [Fact]

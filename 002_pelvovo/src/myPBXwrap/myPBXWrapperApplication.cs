@@ -11,6 +11,7 @@ using CefSharp.WinForms;
 using myPBXwrap.lang;
 using myPBXwrap.Properties;
 using pelvovo.Common;
+using pelvovo.DesktopNotifications;
 using pelvovo.DomStorage;
 
 namespace myPBXwrap
@@ -19,7 +20,7 @@ namespace myPBXwrap
     /// The program: owns the main window with the browser on the PBX page, the tray icon and the
     /// subsystems, and serves the page's calls that ctiWinFormContainer hands on.
     /// </summary>
-    public class myPBXWrapperApplication : ITranslation, ITextPeekerUser
+    public class myPBXWrapperApplication : ITranslation, ITextPeekerUser, IDesktopNotificationUser
     {
         const int HotKeyId = 1;
         const int LoadRetryDelay = 2000;
@@ -35,6 +36,7 @@ namespace myPBXwrap
         private MenuItem menuSoftwarephone;
         internal string currentUrl;
         internal IDomStorage storage;
+        internal IDesktopNotificationManager notifications;
         internal SoftwarephoneLauncher softwarephone;
         internal UserAcitivityMonitor activityMonitor;
         internal ITextPeeker textPeeker;
@@ -69,6 +71,9 @@ namespace myPBXwrap
             browser.Dock = DockStyle.Fill;
             browser.LoadError += Browser_LoadError;
             mainForm.Controls.Add(browser);
+
+            notifications = new DesktopNotificationManager(this, trace);
+            notifications.SetEnabled(config.NotificationsEnabled);
 
             trayIcon = new NotifyIcon();
             trayIcon.Icon = ResourcesIcons.IconDisconnected;
@@ -215,6 +220,7 @@ namespace myPBXwrap
 
         public void LoadStarted()
         {
+            notifications.RemoveAll();
         }
 
         public void LoadComplete()
@@ -239,6 +245,36 @@ namespace myPBXwrap
             {
                 trace.Trace("myPBX: user activity monitor failed: {0}", ex.Message);
             }
+        }
+
+        public void NotificationCallback(int id, string message)
+        {
+            InvokeScript("pelvovo_notification_callback", new object[] { id, message }, true);
+        }
+
+        public void ShowNotification(string title, string msg, string severity)
+        {
+            notifications.Add(title, msg, true, null, null, null, null);
+        }
+
+        public int AddNotification(string title, string text, bool autoHide, string callbackMessage, string callbackMessageAccept, string callbackMessageReject, string callbackMessageExternalApplication)
+        {
+            return notifications.Add(title, text, autoHide, callbackMessage, callbackMessageAccept, callbackMessageReject, callbackMessageExternalApplication);
+        }
+
+        public int AddNotificationVisiblity(string title, string text, string callbackMessage, string textOnline, string textPresence, string textNote, string textOtf, string textDialog, string textIds, string textOnlineDescription, string textPresenceDescription, string textNoteDescription, string textOtfDescription, string textDialogDescription, string textIdsDescription)
+        {
+            return notifications.AddVisibility(title, text, callbackMessage, textOnline, textPresence, textNote, textOtf, textDialog, textIds, textOnlineDescription, textPresenceDescription, textNoteDescription, textOtfDescription, textDialogDescription, textIdsDescription);
+        }
+
+        public void UpdateNotification(int id, string title, string text)
+        {
+            notifications.Update(id, title, text);
+        }
+
+        public void RemoveNotification(int id)
+        {
+            notifications.Remove(id);
         }
 
         public void Credentials(string username, string password)
@@ -458,6 +494,7 @@ namespace myPBXwrap
                 trace.Trace("myPBX: hotkey release failed: {0}", ex.Message);
             }
             SetActive(false);
+            notifications.RemoveAll();
             textPeeker.Close();
             softwarephone.Close();
             trayIcon.Visible = false;
