@@ -559,14 +559,6 @@ namespace pelvovo.OfficeIntegration
 
     #region "MessengerAdvanced"
 
-    public enum CONVERSATION_TYPE
-    {
-        ACTIVE  = 0,
-        INACTIVE     = 1,
-        POSTED       = 2,
-        TYPE_MAX     = 3
-    }
-
     public enum PRESENCE_PROPERTY : int
     {
         MSTATE                  = 0x00,
@@ -965,28 +957,6 @@ namespace pelvovo.OfficeIntegration
     #endregion
 
     #region "MessengerContactResolution"
-    /// <summary>
-    /// Tells ResolveContact which form bstrAddress is in.
-    /// </summary>
-    public enum ADDRESS_TYPE
-    {
-        UNKNOWN = 0,
-        SIP     = 1,
-        SIMPLE  = 2,
-        TEL     = 3
-    }
-
-    /// <summary>
-    /// USE_DEFAULT is 0, and the later members are numbered 1 and 2 in declaration order. Inserting
-    /// a member would shift the values sent to COM.
-    /// </summary>
-    public enum CONTACT_RESOLUTION_TYPE
-    {
-        USE_DEFAULT = 0,
-        ANY_ADDRESS_TO_SIP,
-        TEL_TO_ANY_ADDRESS
-    }
-
     [ComVisible(true), Guid("53A5023D-6872-454A-9A4F-827F18CFBE02"), TypeLibType(TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)]
     public interface IMessengerContactResolution
     {

@@ -53,6 +53,7 @@ namespace pelvovo.OfficeIntegration
             // register ucoix class factory
             Guid ucoixClassId = new Guid("FC909D20-71DF-4C40-8433-024AFF661D38");
             int hr = 0; 
+            bool registered = true;
             try
             {
                 // Registered suspended so that no client can create objects before the whole setup
@@ -63,6 +64,12 @@ namespace pelvovo.OfficeIntegration
                 (REGCLS.MULTIPLEUSE | REGCLS.SUSPENDED),
                 out _cookieUCOfficeIntegration);
                 
+            }
+            catch (DllNotFoundException e)
+            {
+                // No ole32 (not Windows): the class object is not registered, the rest starts.
+                registered = false;
+                trace.Trace("OfficeIntegration: CoRegisterClassObject skipped: {0}", e.Message);
             }
             catch (Exception e)
             {
@@ -75,7 +82,7 @@ namespace pelvovo.OfficeIntegration
                 throw new ApplicationException("CoRegisterClassObject failed w/err 0x" + hr.ToString("X"));
             
             // All class object is registered. Now informs OLE to start making class objects available for requests (lock count is now zero)
-            hr = COMNative.CoResumeClassObjects();
+            hr = registered ? COMNative.CoResumeClassObjects() : 0;
             if (hr != 0)
             {
                 // Undo the registration made above so a failed start leaves no class object
@@ -85,7 +92,7 @@ namespace pelvovo.OfficeIntegration
                 throw new ApplicationException("CoResumeClassObjects failed w/err 0x" + hr.ToString("X"));
             }
             
-            _nMainThreadID = Kernel32.GetCurrentThreadId();
+            _nMainThreadID = registered ? Kernel32.GetCurrentThreadId() : 0;
 
             // Set timer to perform explicit garbage collection if objects are pending on termination
             // Garbage collection is used by .NET to release COM objects that are not referenced by any client.
@@ -659,8 +666,9 @@ namespace pelvovo.OfficeIntegration
             // A second Start while the server exists does nothing.
             if (com == null)
             {
-                com = new COMServerImpl(parent, trace);
-                com.PreMessageLoop();
+                COMServerImpl server = new COMServerImpl(parent, trace);
+                server.PreMessageLoop();
+                com = server;
             }
         }
 
