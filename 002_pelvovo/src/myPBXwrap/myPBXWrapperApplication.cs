@@ -13,6 +13,7 @@ using myPBXwrap.Properties;
 using pelvovo.Common;
 using pelvovo.DesktopNotifications;
 using pelvovo.DomStorage;
+using pelvovo.OfficeIntegration;
 
 namespace myPBXwrap
 {
@@ -20,7 +21,7 @@ namespace myPBXwrap
     /// The program: owns the main window with the browser on the PBX page, the tray icon and the
     /// subsystems, and serves the page's calls that ctiWinFormContainer hands on.
     /// </summary>
-    public class myPBXWrapperApplication : ITranslation, ITextPeekerUser, IDesktopNotificationUser
+    public class myPBXWrapperApplication : ctiApplication, IOfficeIntegrationApplication, IDesktopNotificationUser, ITextPeekerUser, ITranslation
     {
         const int HotKeyId = 1;
         const int LoadRetryDelay = 2000;
@@ -37,6 +38,8 @@ namespace myPBXwrap
         internal string currentUrl;
         internal IDomStorage storage;
         internal IDesktopNotificationManager notifications;
+        internal ctiWinFormContainer container;
+        internal FileTrace officeTrace;
         internal SoftwarephoneLauncher softwarephone;
         internal UserAcitivityMonitor activityMonitor;
         internal ITextPeeker textPeeker;
@@ -71,6 +74,8 @@ namespace myPBXwrap
             browser.Dock = DockStyle.Fill;
             browser.LoadError += Browser_LoadError;
             mainForm.Controls.Add(browser);
+            container = new ctiWinFormContainer(mainForm, this, storage, trace);
+            browser.RegisterJsObject("external", container);
 
             notifications = new DesktopNotificationManager(this, trace);
             notifications.SetEnabled(config.NotificationsEnabled);
@@ -90,6 +95,19 @@ namespace myPBXwrap
                 trayIcon.ContextMenu.MenuItems.Add(0, menuSoftwarephone);
             }
             trayIcon.Visible = true;
+
+            if (config.OfficePresenceEnabled != 0)
+            {
+                officeTrace = new FileTrace(config.OfficeTracePath, config.OfficeTraceEnabled != 0);
+                try
+                {
+                    COMServer.Start(this, officeTrace);
+                }
+                catch (Exception ex)
+                {
+                    trace.Trace("myPBX: office integration not started: {0}", ex);
+                }
+            }
 
             if (config.AutoAppearOffline > 0)
             {
@@ -397,6 +415,41 @@ namespace myPBXwrap
             InvokeScript("pelvovo_search_complete", new object[] { result }, false);
         }
 
+        public void PresenceRequest(string name, string number)
+        {
+            InvokeScript("pelvovo_presence_request", new object[] { name, number }, false);
+        }
+
+        public void NormalizeNumber(string context, string number)
+        {
+            InvokeScript("pelvovo_normalize_number", new object[] { context, number }, false);
+        }
+
+        public void StartIMSession(string contact)
+        {
+            InvokeScript("pelvovo_start_im", new object[] { contact }, true);
+        }
+
+        public void StartPhoneSession(string contact)
+        {
+            InvokeScript("pelvovo_start_phone", new object[] { contact }, true);
+        }
+
+        public Form GetSynchronisingObject()
+        {
+            return mainForm;
+        }
+
+        public void CleanupCOMServer()
+        {
+            mainForm.BeginInvoke((dCleanupCOMServer)COMServer.Cleanup);
+        }
+
+        public void EpRequestComplete(string name)
+        {
+            trace.Trace("myPBX: presence request for {0} complete", name);
+        }
+
         public void ShowConfig()
         {
             if (configDialog != null)
@@ -424,6 +477,9 @@ namespace myPBXwrap
         {
             config.Save();
             ((FileTrace)trace).Enabled = config.TraceEnabled;
+            if (config.OfficeTraceChanged && officeTrace != null)
+                officeTrace.Enabled = config.OfficeTraceEnabled != 0;
+            config.OfficeTraceChanged = false;
             if (config.Restart)
             {
                 trace.Trace("myPBX: restart");
@@ -485,6 +541,8 @@ namespace myPBXwrap
         public void Close()
         {
             trace.Trace("myPBX: close");
+            COMServer.Stop();
+            COMServer.Close();
             try
             {
                 User32.UnregisterHotKey(mainForm.Handle, HotKeyId);
