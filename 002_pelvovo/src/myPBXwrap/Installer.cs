@@ -278,7 +278,7 @@ namespace myPBXwrap
                         pelvovo.DeleteValue("autoAppearOffline", false);
                     }
 
-                    if (Context.Parameters["appname"] != "")
+                    if (!String.IsNullOrEmpty(Context.Parameters["appname"]))
                     {
                         pelvovo.SetValue("ExternalApplicationName", Context.Parameters["appname"]);
                     }
@@ -287,7 +287,7 @@ namespace myPBXwrap
                         pelvovo.DeleteValue("ExternalApplicationName", false);
                     }
 
-                    if (Context.Parameters["apppath"] != "")
+                    if (!String.IsNullOrEmpty(Context.Parameters["apppath"]))
                     {
                         pelvovo.SetValue("ExternalApplicationPath", Context.Parameters["apppath"]);
                     }
@@ -296,7 +296,7 @@ namespace myPBXwrap
                         pelvovo.DeleteValue("ExternalApplicationPath", false);
                     }
 
-                    if (Context.Parameters["appparams"] != "")
+                    if (!String.IsNullOrEmpty(Context.Parameters["appparams"]))
                     {
                         pelvovo.SetValue("ExternalApplicationParameters", Context.Parameters["appparams"]);
                     }
@@ -461,7 +461,7 @@ namespace myPBXwrap
                         pelvovo.DeleteValue("soundsEnabled", false);
                     }
 
-                    if (Context.Parameters["lang"] != "")
+                    if (!String.IsNullOrEmpty(Context.Parameters["lang"]))
                     {
                         pelvovo.SetValue("language", Context.Parameters["lang"]);
                     }
