@@ -151,11 +151,11 @@ namespace pelvovo.RemoteMedia
 
         //*****************************************
 
-        bool GenericRemoteMediaChannel(string displayname, string stunServer, string turnServer, string turnUsername, string turnPassword, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] out bool defaultActive, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] ref object result)
+        bool GenericRemoteMediaChannel(string displayname, string stunServer, string turnServer, string turnUsername, string turnPassword, out int codec, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] ref object result)
         {
             //*************************************
 
-            bool defaultActiveValue = true;
+            int defaultActiveValue = 0;
 
             // The ref and out parameters are boxed in WrapperObject so the host callback, which
             // only receives object arguments, can replace them; their Obj values are copied back
@@ -167,16 +167,16 @@ namespace pelvovo.RemoteMedia
 
             object wrapperResult;
 
-            // The argument order is fixed: the defaultActive wrapper first, then the result
+            // The argument order is fixed: the codec wrapper (defaultActiveWrapperObject) first, then the result
             // wrapper. The channel strings displayname, stunServer, turnServer, turnUsername and
             // turnPassword are not passed to the host.
             wrapperResult = this.genericRemoteMediaChannel(threadId, objectName,
                 typeof(RemoteMediaWebsocketDll.RemoteMediaChannelDelegate).Name,
                 defaultActiveWrapperObject, resultWrapperObject);
 
-            // The host must leave a bool in this wrapper; any other value makes this cast throw
-            // inside the native callback.
-            defaultActive = (bool)defaultActiveWrapperObject.Obj;
+            // The host must leave the codec, an int, in this wrapper; any other value makes this cast
+            // throw inside the native callback.
+            codec = (int)defaultActiveWrapperObject.Obj;
             result = resultWrapperObject.Obj;
 
             //*************************************
@@ -186,11 +186,11 @@ namespace pelvovo.RemoteMedia
 
         //*****************************************
 
-        bool GenericRemoteMediaDelete()
+        bool GenericRemoteMediaDelete(int codec)
         {
             object result;
             result = this.genericRemoteMediaDelete(threadId, objectName,
-                                        typeof(RemoteMediaWebsocketDll.RemoteMediaDeleteDelegate).Name
+                                        typeof(RemoteMediaWebsocketDll.RemoteMediaDeleteDelegate).Name, codec
                                         );
 
             return result != null && result.GetType() == typeof(bool) ? (bool)result : false;
