@@ -14,6 +14,8 @@ using pelvovo.Common;
 using pelvovo.DesktopNotifications;
 using pelvovo.DomStorage;
 using pelvovo.OfficeIntegration;
+using pelvovo.RemoteMedia;
+using Application = System.Windows.Forms.Application;
 
 namespace myPBXwrap
 {
@@ -21,7 +23,7 @@ namespace myPBXwrap
     /// The program: owns the main window with the browser on the PBX page, the tray icon and the
     /// subsystems, and serves the page's calls that ctiWinFormContainer hands on.
     /// </summary>
-    public class myPBXWrapperApplication : ctiApplication, IOfficeIntegrationApplication, IDesktopNotificationUser, ITextPeekerUser, ITranslation
+    public class myPBXWrapperApplication : ctiApplication, IOfficeIntegrationApplication, IDesktopNotificationUser, ITextPeekerUser, ITranslation, IVideoUser, ICollaborationUser
     {
         const int HotKeyId = 1;
         const int LoadRetryDelay = 2000;
@@ -35,6 +37,16 @@ namespace myPBXwrap
         private MenuItem menuConfig;
         private MenuItem menuExit;
         private MenuItem menuSoftwarephone;
+        private MenuItem menuVideo;
+        private MenuItem menuWebCam;
+        internal VideoForm videoForm;
+        internal WebcamForm webcamForm;
+        internal ICollaborationPreview sharingForm;
+        internal IRemoteMediaCodec videoCodec;
+        internal IRemoteMediaCodec collabCodec;
+        internal IRemoteMediaSession videoSession;
+        internal IRemoteMediaSession collabSession;
+        private bool restarting;
         internal string currentUrl;
         internal IDomStorage storage;
         internal IDesktopNotificationManager notifications;
@@ -108,6 +120,8 @@ namespace myPBXwrap
                     trace.Trace("myPBX: office integration not started: {0}", ex);
                 }
             }
+
+            StartMedia();
 
             if (config.AutoAppearOffline > 0)
             {
@@ -301,6 +315,7 @@ namespace myPBXwrap
             this.password = password;
             storage.Save("DefaultUsername", username);
             storage.Save("DefaultPassword", password);
+            ConfigureMedia();
             ConfigureSoftwarephone();
         }
 
@@ -323,6 +338,114 @@ namespace myPBXwrap
         public void SetDevice(string id, string name, bool noRemoteVideo)
         {
             deviceId = noRemoteVideo ? null : id;
+            ConfigureMedia();
+        }
+
+        /// <summary>
+        /// The video window, the webcam preview and the sharing window with their codecs, and a
+        /// session for each codec. Where the video library or WPF is missing, that part stays off.
+        /// </summary>
+        private void StartMedia()
+        {
+            try
+            {
+                StartVideo();
+            }
+            catch (Exception ex)
+            {
+                trace.Trace("myPBX: video not available: {0}", ex.Message);
+            }
+            try
+            {
+                StartSharing();
+            }
+            catch (Exception ex)
+            {
+                trace.Trace("myPBX: application sharing not available: {0}", ex.Message);
+            }
+            if (config.VideoSupported)
+            {
+                menuVideo = new MenuItem(Resources.menuVideo, (s, e) => ((IVideo)videoCodec).UnminimizeVideo());
+                menuWebCam = new MenuItem(Resources.menuWebCam, (s, e) => ((IVideo)videoCodec).ShowWebcamWindow());
+                trayIcon.ContextMenu.MenuItems.Add(0, menuWebCam);
+                trayIcon.ContextMenu.MenuItems.Add(0, menuVideo);
+            }
+        }
+
+        private void StartVideo()
+        {
+            videoForm = new VideoForm();
+            webcamForm = new WebcamForm(mainForm, config);
+            videoCodec = new RemoteVideoCodec(this, videoForm, webcamForm, trace, this, null, null);
+            ((IVideoDisplay)videoForm).SetUser((IVideoDisplayUser)videoCodec);
+            ((IWebcamPreview)webcamForm).SetUser((IWebcamPreviewUser)videoCodec);
+            config.VideoSupported = videoCodec.Initialized;
+            videoSession = new RemoteMediaSession("video", videoCodec, trace);
+        }
+
+        /// <summary>
+        /// The sharing window is WPF inside; its class loads only where WPF exists.
+        /// </summary>
+        private void StartSharing()
+        {
+            sharingForm = new ApplicationSharingForm(config, this, trace);
+            collabCodec = new RemoteCollaborationCodec(this, sharingForm, videoForm, webcamForm, trace, null, null, this);
+            sharingForm.SetUser((ICollaborationPreviewUser)collabCodec);
+            collabSession = new RemoteMediaSession("collab", collabCodec, trace);
+        }
+
+        /// <summary>
+        /// Both sessions follow the page's login and device; none while video is off or the device
+        /// has no remote video.
+        /// </summary>
+        private void ConfigureMedia()
+        {
+            bool on = config.VideoEnabled && deviceId != null;
+            foreach (IRemoteMediaSession session in new IRemoteMediaSession[] { videoSession, collabSession })
+            {
+                if (session != null)
+                    session.SetConfiguration(on ? DevicesUrl(currentUrl) : null, config.VideoProxy, username, password, on ? deviceId : null);
+            }
+        }
+
+        /// <summary>
+        /// The devices websocket of the page's PBX: ws://host/PBX0/DEVICES/websocket for http://host/PBX0/...
+        /// </summary>
+        internal static string DevicesUrl(string pageUrl)
+        {
+            Uri uri;
+            if (!Uri.TryCreate(pageUrl, UriKind.Absolute, out uri) || uri.Segments.Length < 2)
+                return null;
+            return (uri.Scheme == Uri.UriSchemeHttps ? "wss" : "ws") + "://" + uri.Authority + "/" + uri.Segments[1].TrimEnd('/') + "/DEVICES/websocket";
+        }
+
+        public string selectedWebcamId { get; set; }
+        public int selectedWebcamInd { get; set; }
+        public string[] WebcamsId { get; set; }
+        public int numWebcams { get; set; }
+        public int SelectedIndex { get; set; }
+        public int ApplicationId { get; set; }
+        public int ApplicationInd { get; set; }
+        public int SelectedPartIndex { get; set; }
+        public int ParticipantId { get; set; }
+        public int ParticipantConf { get; set; }
+
+        /// <summary>
+        /// The media codecs ask for a restart when the network changed under them.
+        /// </summary>
+        public void NeedRestart()
+        {
+            mainForm.BeginInvoke((MethodInvoker)Restart);
+        }
+
+        private void Restart()
+        {
+            if (restarting)
+                return;
+            restarting = true;
+            trace.Trace("myPBX: restart");
+            Close();
+            Application.Restart();
         }
 
         private void ConfigureSoftwarephone()
@@ -481,11 +604,7 @@ namespace myPBXwrap
                 officeTrace.Enabled = config.OfficeTraceEnabled != 0;
             config.OfficeTraceChanged = false;
             if (config.Restart)
-            {
-                trace.Trace("myPBX: restart");
-                Close();
-                Application.Restart();
-            }
+                Restart();
             else if (config.Reload)
             {
                 currentUrl = config.PrimaryUrl;
@@ -513,6 +632,17 @@ namespace myPBXwrap
                 menuSoftwarephone.Text = Resources.menuSoftwarephone;
             if (configDialog != null && !configDialog.IsDisposed)
                 configDialog.LoadLanguage();
+            if (menuVideo != null)
+            {
+                menuVideo.Text = Resources.menuVideo;
+                menuWebCam.Text = Resources.menuWebCam;
+            }
+            if (videoForm != null)
+                ((IVideoDisplay)videoForm).LoadLanguage();
+            if (webcamForm != null)
+                ((IWebcamPreview)webcamForm).LoadLanguage();
+            if (sharingForm != null)
+                sharingForm.LoadLanguage();
         }
 
         private void SetCulture(string language)
@@ -553,11 +683,33 @@ namespace myPBXwrap
             }
             SetActive(false);
             notifications.RemoveAll();
+            CloseMedia();
             textPeeker.Close();
             softwarephone.Close();
             trayIcon.Visible = false;
             trayIcon.Dispose();
             mainForm.Dispose();
+        }
+
+        /// <summary>
+        /// The sessions and codecs close off the UI thread, which their windows still need while
+        /// they close; the call waits for them.
+        /// </summary>
+        private void CloseMedia()
+        {
+            var closing = Task.Run(() =>
+            {
+                foreach (IRemoteMediaSession session in new IRemoteMediaSession[] { videoSession, collabSession })
+                    if (session != null)
+                        session.Close();
+                foreach (IRemoteMediaCodec codec in new IRemoteMediaCodec[] { videoCodec, collabCodec })
+                    if (codec != null)
+                        codec.Close();
+            });
+            while (!closing.IsCompleted)
+                Application.DoEvents();
+            if (closing.IsFaulted)
+                trace.Trace("myPBX: closing media failed: {0}", closing.Exception.InnerException.Message);
         }
 
         public void Exit()
