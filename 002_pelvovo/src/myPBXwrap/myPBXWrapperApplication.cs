@@ -353,7 +353,7 @@ namespace myPBXwrap
             }
             catch (Exception ex)
             {
-                trace.Trace("myPBX: video not available: {0}", ex.Message);
+                trace.Trace("myPBX: video not available: {0}", ex);
             }
             try
             {
