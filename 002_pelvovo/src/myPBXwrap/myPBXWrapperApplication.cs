@@ -699,6 +699,8 @@ namespace myPBXwrap
         {
             var closing = Task.Run(() =>
             {
+                if (videoCodec != null)
+                    videoCodec.SetClosing();
                 foreach (IRemoteMediaSession session in new IRemoteMediaSession[] { videoSession, collabSession })
                     if (session != null)
                         session.Close();
