@@ -51,6 +51,7 @@ namespace myPBX.Tests
                 Find<ComboBox>(d, "HotkeyCombo").SelectedIndex = 2;
                 Find<ComboBox>(d, "HotkeyActionCombo").SelectedIndex = 1;
                 Find<CheckBox>(d, "StartMinimizedCheck").Checked = true;
+                Find<CheckBox>(d, "AutostartCheck").Checked = true;
                 Find<Button>(d, "SaveBtn").PerformClick();
             });
             Assert.True(Ui.WaitFor(() => app.configDialog == null));
@@ -61,17 +62,21 @@ namespace myPBX.Tests
             Assert.Equal(1, read.HotKeyMod);
             Assert.Equal(HotkeyAction.SHOW, read.HotKeyAction);
             Assert.True(read.StartMinimized);
+            Assert.True(read.Autostart);
 
-            // The next open shows what was stored.
+            // The next open shows what was stored; autostart off removes the Run value.
             Ui.Run(() => app.mainForm.BeginInvoke((MethodInvoker)app.ShowConfig));
             Assert.True(Ui.WaitFor(() => app.configDialog != null && app.configDialog.Visible));
             Ui.Run(() =>
             {
                 Assert.Equal("Alt + F1", Find<ComboBox>(app.configDialog, "HotkeyCombo").Text);
                 Assert.Equal(2, Find<ComboBox>(app.configDialog, "AutoPresenceCombo").SelectedIndex);
-                Find<Button>(app.configDialog, "CancelBtn").PerformClick();
+                Assert.True(Find<CheckBox>(app.configDialog, "AutostartCheck").Checked);
+                Find<CheckBox>(app.configDialog, "AutostartCheck").Checked = false;
+                Find<Button>(app.configDialog, "SaveBtn").PerformClick();
             });
             Assert.True(Ui.WaitFor(() => app.configDialog == null));
+            Assert.False(new Configuration().Autostart);
             Ui.Run(() => app.Close());
         }
 
