@@ -71,17 +71,42 @@ namespace myPBX.Tests
         [Fact]
         public void HotkeyShowsTheWindowAndPeekedTextAndUserActivityReachThePage()
         {
-            Settings.Reset("startMinimized", 1, "HotKeyAction", 1, "autoAppearOffline", 5);
+            Settings.Reset("startMinimized", 1, "HotKeyAction", 1);
             var app = StartApp();
+            T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
             Ui.Run(() =>
             {
-                var m = Message.Create(app.mainForm.Handle, User32.WM_HOTKEY, (IntPtr)1, IntPtr.Zero);
-                app.WndProc(ref m);
+                var hotkey = Message.Create(app.mainForm.Handle, User32.WM_HOTKEY, (IntPtr)1, IntPtr.Zero);
+                var clipboard = Message.Create(app.mainForm.Handle, User32.WM_CLIPBOARDUPDATE, IntPtr.Zero, IntPtr.Zero);
+                app.WndProc(ref hotkey);
                 Assert.True(app.mainForm.Visible);
-                app.GotText("+49 7031 730090");
+
+                // The copy action takes the clipboard change that its own Ctrl+C brings, and not a
+                // later one when that Ctrl+C copied nothing (the clipboard listener is Windows'; it is
+                // taken as registered here).
+                app.config.HotKeyAction = HotkeyAction.COPY;
+                MethodInfo listening = typeof(TextPeeker).GetProperty("Initialized").GetSetMethod(true);
+                listening.Invoke(app.textPeeker, new object[] { true });
+                app.WndProc(ref hotkey);
+                Clipboard.SetText("+49 7031 730090");
+                app.WndProc(ref clipboard);
+                app.WndProc(ref hotkey);
+                System.Threading.Thread.Sleep(1500);
+                Clipboard.SetText("+49 1");
+                app.WndProc(ref clipboard);
+                listening.Invoke(app.textPeeker, new object[] { false });
+
+                // A delay set in the settings applies on the page's next setActive(true); none runs while it is "never".
+                app.container.pelvovo_setActive(true);
+                Assert.False(Field<bool>(app.activityMonitor, "running"));
+                app.config.AutoAppearOffline = 5;
+                app.container.pelvovo_setActive(true);
+                Assert.True(Field<bool>(app.activityMonitor, "running"));
+                Assert.Equal(300000, Field<System.Timers.Timer>(app.activityMonitor, "timer").Interval);
                 typeof(UserAcitivityMonitor).GetMethod("TimerElapsed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(app.activityMonitor, new object[] { null, null });
             });
             Assert.True(Ui.WaitFor(() => PageGot(app, "pelvovo_paste_number", "+49 7031 730090") && PageGot(app, "pelvovo_user_active", false)));
+            Assert.False(PageGot(app, "pelvovo_paste_number", "+49 1"));
             Ui.Run(() => app.Close());
         }
     }

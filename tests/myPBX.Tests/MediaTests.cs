@@ -75,6 +75,20 @@ namespace myPBX.Tests
         }
 
         [Fact]
+        public void WebcamPreviewPlaceAloneIsWrittenAtClose()
+        {
+            Settings.Reset();
+            var app = Ui.Run(() => new myPBXWrapperApplication());
+            ((IWebcamPreview)app.webcamForm).Show();
+            Ui.Run(() => app.webcamForm.Bounds = new Rectangle(30, 40, 200, 180));
+            Ui.Run(() => app.Close());
+            using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(Settings.Key))
+                Assert.Equal(new[] { "VideoLocX", "VideoLocY", "VideoSizeX", "VideoSizeY" }, key.GetValueNames().OrderBy(n => n));
+            var read = new Configuration();
+            Assert.Equal(new[] { 30, 40, 200, 150 }, new[] { read.VideoLocX, read.VideoLocY, read.VideoSizeX, read.VideoSizeY });
+        }
+
+        [Fact]
         public void VideoWindowShowsAndSizesTheActivePanels()
         {
             var user = new Recorder();

@@ -145,18 +145,19 @@ namespace myPBX.Tests
         }
 
         [Fact]
-        public void SlotsCloseUpAfterRemoval()
+        public void SlotsCloseUpAfterRemovalAndATallPopUpIsNotCovered()
         {
             int a = Ui.Run(() => manager.Add("S1", "", false, null, null, null, null));
-            int b = Ui.Run(() => manager.Add("S2", "", false, null, null, null, null));
-            Ui.Run(() => manager.AddVisibility("S3", "", "v", "On", "Pres", null, null, "Dlg", "Ids", null, null, null, null, null, null));
+            Ui.Run(() => manager.AddVisibility("S2", "", "v", "On", "Pres", "Note", "Otf", "Dlg", "Ids", null, null, null, null, null, null));
+            Ui.Run(() => manager.Add("S3", "", false, null, null, null, null));
             int[] tops = { Top("S1"), Top("S2"), Top("S3") };
             Assert.True(tops[0] < tops[1] && tops[1] < tops[2]);
+            Assert.False(Ui.Run(() => Window("S2").Bounds.IntersectsWith(Window("S3").Bounds)));
 
-            Ui.Run(() => manager.Remove(b));
-            Assert.Equal(tops[0], Top("S1"));
-            Assert.Equal(tops[1], Top("S3"));
-            Click(Window("S1"), "closeButton");
+            Ui.Run(() => manager.Remove(a));
+            Assert.Equal(tops[0], Top("S2"));
+            Assert.False(Ui.Run(() => Window("S2").Bounds.IntersectsWith(Window("S3").Bounds)));
+            Click(Window("S2"), "closeButton");
             Assert.Equal(tops[0], Top("S3"));
         }
     }

@@ -37,7 +37,7 @@ namespace myPBX.Tests
         [Fact]
         public void SettingsDialogSaveIsWrittenAndReadBack()
         {
-            Settings.Reset("URL", Settings.Page("Primary"));
+            Settings.Reset("URL", Settings.Page("Primary"), "officePresence", 0);
             var app = Ui.Run(() => new myPBXWrapperApplication());
             Ui.Run(() => app.mainForm.BeginInvoke((MethodInvoker)app.ShowConfig));
             Assert.True(Ui.WaitFor(() => app.configDialog != null && app.configDialog.Visible));
@@ -46,6 +46,13 @@ namespace myPBX.Tests
                 var d = app.configDialog;
                 // All tabs but video (not supported here) and softphone (no path set).
                 Assert.Equal(4, Find<TabControl>(d, "tabControl1").TabPages.Count);
+                // With Office presence off, the Office tab shows the contact search alone, on its first row.
+                Find<TabControl>(d, "tabControl1").SelectedTab = Find<TabPage>(d, "tabPageOffice");
+                Label searchLabel = Find<Label>(d, "labelOutlookContactSearch");
+                CheckBox searchCheck = Find<CheckBox>(d, "OutlookContactSearchCheck");
+                Assert.False(Find<Label>(d, "labelOfficePresenceLogging").Visible);
+                Assert.True(searchLabel.Visible && searchCheck.Visible && searchCheck.Left > searchLabel.Right);
+                Assert.Equal(new[] { 9, 9 }, new[] { searchLabel.Top, searchCheck.Top });
                 Find<TextBox>(d, "secondaryUrl").Text = "10.0.0.1";
                 Find<ComboBox>(d, "AutoPresenceCombo").SelectedIndex = 2;
                 Find<ComboBox>(d, "HotkeyCombo").SelectedIndex = 2;

@@ -121,9 +121,11 @@ namespace myPBXwrap
                 cmbPresenceProvider.Visible = false;
                 OfficePresenceLoggingCheck.Visible = false;
                 linkOfficePresenceTrace.Visible = false;
-                // With the provider and logging rows hidden, the contact-search checkbox moves up
-                // to the first row.
-                OutlookContactSearchCheck.Location = new Point(12, 9);
+                labelOfficePresenceLogging.Visible = false;
+                // With the provider and logging rows hidden, the contact-search row moves up to
+                // the first row.
+                labelOutlookContactSearch.Location = new Point(9, 9);
+                OutlookContactSearchCheck.Location = new Point(201, 9);
             }
         }
 

@@ -160,6 +160,19 @@ namespace myPBXwrap
             catch { }
         }
 
+        /// <summary>
+        /// Writes the webcam preview's place and size, which the preview changes itself, where they
+        /// differ from what is stored; no other setting, and no all-users value, is copied to HKCU.
+        /// </summary>
+        public void SaveVideoPosition()
+        {
+            string[] names = { "VideoLocX", "VideoLocY", "VideoSizeX", "VideoSizeY" };
+            int[] values = { VideoLocX, VideoLocY, VideoSizeX, VideoSizeY };
+            for (int i = 0; i < names.Length; i++)
+                if (ReadInt(names[i], 0) != values[i])
+                    Write(names[i], values[i]);
+        }
+
         private static object Read(string name)
         {
             foreach (RegistryKey root in new RegistryKey[] { Registry.CurrentUser, Registry.LocalMachine })

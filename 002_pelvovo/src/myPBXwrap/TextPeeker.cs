@@ -36,8 +36,10 @@ namespace myPBXwrap
     {
         private readonly ITextPeekerUser user;
         private readonly pelvovo.Common.ITrace trace;
+        // How long after the hotkey's Ctrl+C a clipboard change is taken as the selected text.
+        private static readonly TimeSpan CopyWait = TimeSpan.FromSeconds(1);
         private IntPtr handle;
-        private bool waiting;
+        private DateTime waitingUntil;
 
         public bool Initialized { get; private set; }
 
@@ -76,16 +78,16 @@ namespace myPBXwrap
         {
             if (Initialized)
             {
-                waiting = true;
+                waitingUntil = DateTime.Now + CopyWait;
                 SendKeys.SendWait("^c");
             }
         }
 
         public void WndProc(ref Message m)
         {
-            if (m.Msg == User32.WM_CLIPBOARDUPDATE && waiting)
+            if (m.Msg == User32.WM_CLIPBOARDUPDATE && DateTime.Now < waitingUntil)
             {
-                waiting = false;
+                waitingUntil = DateTime.MinValue;
                 if (Clipboard.ContainsText())
                     user.GotText(Clipboard.GetText());
             }

@@ -123,14 +123,16 @@ namespace myPBXwrap
 
             StartMedia();
 
-            if (config.AutoAppearOffline > 0)
-            {
-                activityMonitor = new UserAcitivityMonitor();
-                activityMonitor.UserActivityChanged += (s, e) => InvokeScript("pelvovo_user_active", new object[] { e.IsActive }, false);
-            }
+            activityMonitor = new UserAcitivityMonitor();
+            activityMonitor.UserActivityChanged += (s, e) => InvokeScript("pelvovo_user_active", new object[] { e.IsActive }, false);
 
             textPeeker = new TextPeeker(this, trace);
             textPeeker.RegisterHandle(mainForm.Handle);
+            RegisterHotKey();
+        }
+
+        private void RegisterHotKey()
+        {
             try
             {
                 if (config.HotKey != 0 && !User32.RegisterHotKey(mainForm.Handle, HotKeyId, config.HotKeyMod, config.HotKey))
@@ -139,6 +141,18 @@ namespace myPBXwrap
             catch (Exception ex)
             {
                 trace.Trace("myPBX: hotkey registration failed: {0}", ex.Message);
+            }
+        }
+
+        private void UnregisterHotKey()
+        {
+            try
+            {
+                User32.UnregisterHotKey(mainForm.Handle, HotKeyId);
+            }
+            catch (Exception ex)
+            {
+                trace.Trace("myPBX: hotkey release failed: {0}", ex.Message);
             }
         }
 
@@ -264,14 +278,12 @@ namespace myPBXwrap
         public void SetActive(bool active)
         {
             trayIcon.Icon = active ? ResourcesIcons.IconConnected : ResourcesIcons.IconDisconnected;
-            if (activityMonitor == null)
-                return;
             try
             {
+                // Restarted, so a delay changed in the settings applies; "never" (0) starts none.
+                activityMonitor.Stop();
                 if (active)
                     activityMonitor.Start(mainForm.Handle, config.AutoAppearOffline * 60000);
-                else
-                    activityMonitor.Stop();
             }
             catch (Exception ex)
             {
@@ -599,6 +611,8 @@ namespace myPBXwrap
         internal void ApplyConfig()
         {
             config.Save();
+            UnregisterHotKey();
+            RegisterHotKey();
             ((FileTrace)trace).Enabled = config.TraceEnabled;
             if (config.OfficeTraceChanged && officeTrace != null)
                 officeTrace.Enabled = config.OfficeTraceEnabled != 0;
@@ -673,17 +687,11 @@ namespace myPBXwrap
             trace.Trace("myPBX: close");
             COMServer.Stop();
             COMServer.Close();
-            try
-            {
-                User32.UnregisterHotKey(mainForm.Handle, HotKeyId);
-            }
-            catch (Exception ex)
-            {
-                trace.Trace("myPBX: hotkey release failed: {0}", ex.Message);
-            }
+            UnregisterHotKey();
             SetActive(false);
             notifications.RemoveAll();
             CloseMedia();
+            config.SaveVideoPosition();
             textPeeker.Close();
             softwarephone.Close();
             trayIcon.Visible = false;

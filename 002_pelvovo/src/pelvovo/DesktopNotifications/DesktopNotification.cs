@@ -201,6 +201,12 @@ namespace pelvovo.DesktopNotifications {
                 Window = null;
             }
         }
+        /// <summary>
+        /// The window's height in pixels, 0 once it is closed.
+        /// </summary>
+        public int Height {
+            get { return Window != null ? ((Form)Window).Height : 0; }
+        }
         public void ShowAt(DektopNotificationPosition position, int slot) {
             if (Window != null) {
                 Window.ShowAt(position, slot);

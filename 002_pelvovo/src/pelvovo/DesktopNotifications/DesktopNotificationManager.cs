@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using pelvovo.Common;
 
 namespace pelvovo.DesktopNotifications {
@@ -8,6 +9,10 @@ namespace pelvovo.DesktopNotifications {
     /// corner, and hands their clicks to the user. Used on the UI thread.
     /// </summary>
     public class DesktopNotificationManager : IDesktopNotificationManager {
+        // The windows' slot height and margin at 96 DPI: one slot steps by their sum.
+        private const int NotificationMargin = 5;
+        private const int NotificationSlotHeight = 80;
+
         private IDesktopNotificationUser User {
             get;
             set;
@@ -61,21 +66,29 @@ namespace pelvovo.DesktopNotifications {
             }
             DesktopNotification notification = create(++LastId);
             Notifications.Add(notification);
-            notification.ShowAt(Position, Notifications.Count - 1);
+            Place();
             return notification.Id;
         }
         /// <summary>
-        /// Places the notifications from the given slot on, so the ones after a removed one move up.
+        /// Places the notifications in their order, each taking as many slots as its height needs,
+        /// so a taller one is not covered by the next and the ones after a removed one move up.
         /// </summary>
-        private void Place(int first) {
-            for (int slot = first; slot < Notifications.Count; slot++) {
-                Notifications[slot].ShowAt(Position, slot);
+        private void Place() {
+            float dpiRatio;
+            using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero)) {
+                dpiRatio = graphics.DpiY / 96;
+            }
+            double step = Math.Ceiling(NotificationSlotHeight * dpiRatio) + Math.Ceiling(NotificationMargin * dpiRatio);
+            int slot = 0;
+            foreach (DesktopNotification notification in Notifications) {
+                notification.ShowAt(Position, slot);
+                slot += Math.Max(1, (int)Math.Ceiling(notification.Height / step));
             }
         }
 
         void IDesktopNotificationManager.SetPosition(DektopNotificationPosition position) {
             Position = position;
-            Place(0);
+            Place();
         }
         void IDesktopNotificationManager.SetEnabled(bool enabled) {
             Trace.Trace("DesktopNotificationManager: SetEnabled({0})", enabled);
@@ -114,7 +127,7 @@ namespace pelvovo.DesktopNotifications {
                 DesktopNotification notification = Notifications[slot];
                 Notifications.RemoveAt(slot);
                 notification.Close();
-                Place(slot);
+                Place();
             }
         }
         void IDesktopNotificationManager.RemoveAll() {
