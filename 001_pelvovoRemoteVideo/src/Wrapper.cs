@@ -60,7 +60,7 @@ namespace pelvovo.RemoteVideo
         private string threadId;
         private string objectName;
 
-        private int videoWebsocketId;
+        private int videoWebsocketId = -1;
 
         public int Connect(string threadId, string objectName, [MarshalAs(UnmanagedType.LPStr)]string uri, [MarshalAs(UnmanagedType.LPStr)]string user, [MarshalAs(UnmanagedType.LPStr)]string pass, [MarshalAs(UnmanagedType.LPStr)]string proxy, GenericDelegate close, GenericDelegate auth, GenericDelegate remoteMediaChannel, GenericDelegate remoteMediaDelete, GenericDelegate remoteMediaConnect, GenericDelegate remoteMediaDisconnect)
         {
@@ -91,11 +91,12 @@ namespace pelvovo.RemoteVideo
         }
 
         /// <summary>
-        /// Uses the id from the last Connect; before a successful Connect this is 0.
+        /// Uses the id from the last Connect; without a successful Connect nothing is closed.
         /// </summary>
         public void Close()
         {
-            VideoWebsocketDll.Close(videoWebsocketId);
+            if (videoWebsocketId >= 0)
+                VideoWebsocketDll.Close(videoWebsocketId);
         }
 
         /// <summary>
@@ -127,10 +128,13 @@ namespace pelvovo.RemoteVideo
 
         private bool GenericAuth([MarshalAs(UnmanagedType.LPStr)]string realm, [MarshalAs(UnmanagedType.LPStr)]string nonce, [MarshalAs(UnmanagedType.LPStr)]string path, [MarshalAs(UnmanagedType.LPStr)]ref string username, [MarshalAs(UnmanagedType.LPStr)]ref string cnonce, [MarshalAs(UnmanagedType.LPStr)]ref string digest)
         {
-            // username, cnonce and digest are passed by value inside the args array, so values the
-            // handler puts in that array never reach the ref parameters; the native side gets back
-            // the strings it sent.
-            object result = genericAuth.Invoke(threadId, objectName, typeof(VideoWebsocketDll.AuthDelegate).Name, realm, nonce, path, username, cnonce, digest);
+            // The handler puts username, cnonce and digest into args[3..5]; they are copied back to
+            // the ref parameters for the native side.
+            object[] args = new object[] { realm, nonce, path, username, cnonce, digest };
+            object result = genericAuth.Invoke(threadId, objectName, typeof(VideoWebsocketDll.AuthDelegate).Name, args);
+            username = (string)args[3];
+            cnonce = (string)args[4];
+            digest = (string)args[5];
             // Only a boxed bool true counts as success; null, another type or false all return
             // false to the native library.
             return result != null && result.GetType() == typeof(bool) && (bool)result;

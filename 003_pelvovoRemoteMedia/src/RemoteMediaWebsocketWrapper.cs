@@ -45,7 +45,7 @@ namespace pelvovo.RemoteMedia
 
         private string threadId;
         private string objectName;
-        int websocketId;
+        int websocketId = -1;
 
         /*                                                                                                               */
 
@@ -97,7 +97,9 @@ namespace pelvovo.RemoteMedia
 
         public void Close()
         {
-            RemoteMediaWebsocketDll.Close(websocketId);
+            // Without a successful Connect there is no connection of this wrapper to close.
+            if (websocketId >= 0)
+                RemoteMediaWebsocketDll.Close(websocketId);
         }
 
         //*****************************************
@@ -138,11 +140,15 @@ namespace pelvovo.RemoteMedia
             [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPStr)] ref string digest)
         {
             object result;
-            // username, cnonce and digest are passed by value in the args array, so changes the
-            // host makes to them are not copied back to the ref parameters.
+            // The host puts username, cnonce and digest into args[3..5]; they are copied back to
+            // the ref parameters.
+            object[] args = new object[] { realm, nonce, path, username, cnonce, digest };
             result = this.genericAuth(threadId, objectName,
                                         typeof(RemoteMediaWebsocketDll.AuthDelegate).Name,
-                                        realm, nonce, path, username, cnonce, digest);
+                                        args);
+            username = (string)args[3];
+            cnonce = (string)args[4];
+            digest = (string)args[5];
 
             // Any result that is not exactly a boxed bool, including null or a bool-like value of
             // another type, is reported to the native side as false.
