@@ -44,7 +44,9 @@ namespace myPBX.Tests
 
                 Ui.Run(() => app.Credentials("bob", "secret"));
                 Assert.True(Ui.WaitFor(() => File.ReadAllText(log).Contains("bob-sp")));
-                Assert.True(Process.GetProcessById(int.Parse(first.Split(':')[0])).WaitForExit(5000));
+                // The first one ended: gone already, or ending.
+                int pid = int.Parse(first.Split(':')[0]);
+                Assert.True(Process.GetProcesses().All(p => p.Id != pid) || Process.GetProcessById(pid).WaitForExit(5000));
             }
             finally
             {

@@ -119,8 +119,9 @@ namespace myPBX.Tests
             Assert.Null(Contact("Alice@other.org"));
             Assert.True(Ui.WaitFor(() => Calls.Contains("presence alice@other.org")));
 
+            // The presence names the person by h323, as the display did, not by the email.
             Page("<ep-display h323='alice' email='alice@other.org' displayname='Alice Smith' number='0301'/>" +
-                 "<ep-presence name='alice@other.org' phone-status='open' im-status='open' activity='busy' has-calls='false'/>" +
+                 "<ep-presence name='alice' phone-status='open' im-status='open' activity='busy' has-calls='false'/>" +
                  "<ep-complete name='alice@other.org'/>");
             Assert.Contains("normalize alice@other.org 0301", Calls);
             Assert.Null(Contact("alice@other.org"));

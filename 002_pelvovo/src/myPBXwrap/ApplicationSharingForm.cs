@@ -746,9 +746,8 @@ namespace myPBXwrap
             {
                 if (pBitmap != null)
                 {
-                    // The two numbers are passed as the x,y origin, so the image is drawn at the
-                    // bottom-right corner, which is outside the panel.
-                    e.Graphics.DrawImage(pBitmap, collabThumbPanel.ClientSize.Width, collabThumbPanel.ClientSize.Height);
+                    // Drawn from the panel's top-left corner, so it covers the stale thumbnail.
+                    e.Graphics.DrawImage(pBitmap, 0, 0);
                 }
                 clean_bitmap = false;
             }
@@ -1434,9 +1433,10 @@ namespace myPBXwrap
             // outcome.
             userPreview.startSharingApplication(selectedApplicationHwnd, selectedApplicationHwndInd, false);
 
-            // always insert at the end
+            // always insert at the end, once
             Application app2 = new Application(selectedApplicationHwnd, "", selectedApplicationHwndInd);
-            appList.Add(app2);
+            if (!appList.Exists(a => a.Hwnd == app2.Hwnd && a.is_desktop == app2.is_desktop))
+                appList.Add(app2);
             sharingApplications = true;
             rearrange_list(false);
             updatingApplicationsSem.Release();

@@ -196,9 +196,10 @@ namespace myPBXwrap
             this.versionLabel.Text = Resources.cfgVersion + " " + Application.ProductVersion;
 
             // The last presence-provider item is always the "none" entry added in the constructor,
-            // so only it is relabelled. If IMProviders was null that list is empty and this index
-            // is -1, which throws.
-            this.cmbPresenceProvider.Items[this.cmbPresenceProvider.Items.Count - 1] = Resources.cfgOfficeProviderNone;
+            // so only it is relabelled. If IMProviders was null that list is empty and there is
+            // nothing to relabel.
+            if (this.cmbPresenceProvider.Items.Count > 0)
+                this.cmbPresenceProvider.Items[this.cmbPresenceProvider.Items.Count - 1] = Resources.cfgOfficeProviderNone;
 
             // Clearing the items resets SelectedIndex to -1, so the selection is saved and
             // restored by position. This relies on every rebuilt list keeping the same order and

@@ -88,6 +88,11 @@ namespace myPBXwrap
                         WriteProtocolHandler(lm, s);
                     }
                 }
+                cu.Close();
+                if (lm != null)
+                {
+                    lm.Close();
+                }
             }
             catch(Exception)
             {
@@ -197,7 +202,14 @@ namespace myPBXwrap
 
                         // No "Add lib Reference" possibile, so we have to register myPBX to the registry.
                         // Normaly this would be done during the build process, but Commit can not be overwritten in a .targets file
-                        RunRegAsm(true);
+                        // A failed registration does not keep the other settings from being written.
+                        try
+                        {
+                            RunRegAsm(true);
+                        }
+                        catch
+                        {
+                        }
                     }
 
                     if (Context.Parameters["trace"] == "true")
@@ -514,9 +526,9 @@ namespace myPBXwrap
                                     try
                                     {
                                         RegistryKey rkApp2 = users.OpenSubKey(userSubpath, true);
-                                        // Without a second argument this throws when the value is
-                                        // missing; the inner catch skips that user.
-                                        rkApp2.DeleteValue("pelvovo myPBX");
+                                        // A missing value is no error, so the key is closed for every
+                                        // user; a missing Run key is skipped by the inner catch.
+                                        rkApp2.DeleteValue("pelvovo myPBX", false);
                                         rkApp2.Close();
                                     }
                                     catch { }

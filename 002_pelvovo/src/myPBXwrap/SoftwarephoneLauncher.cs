@@ -198,6 +198,10 @@ namespace myPBXwrap
                     KillInstance();
                 }
 
+                if (Instance != null)
+                {
+                    Instance.Dispose();
+                }
                 Instance = null;
                 IsRunning = false;
             }
@@ -247,6 +251,7 @@ namespace myPBXwrap
                 try
                 {
                     Instance.Kill();
+                    Instance.Dispose();
                     Instance = null;
 
                     Trace.Trace("Softwarephone: Killed");

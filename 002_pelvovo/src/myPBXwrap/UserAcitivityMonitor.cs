@@ -71,22 +71,30 @@ namespace myPBXwrap
 
 		private void TimerElapsed(object sender, System.Timers.ElapsedEventArgs args)
 		{
-			if (active)
+			// Under the timer's lock with ActivityDetected: input that re-armed the timer since it
+			// elapsed keeps the user active.
+			lock (timer)
 			{
-				active = false;
-				// Raised on a thread-pool thread, not the UI thread.
-				UserActivityChanged(this, new UserActivityChangedEventArgs(false));
+				if (active && !timer.Enabled)
+				{
+					active = false;
+					// Raised on a thread-pool thread, not the UI thread.
+					UserActivityChanged(this, new UserActivityChangedEventArgs(false));
+				}
 			}
 		}
 
 		private void ActivityDetected()
 		{
-			if (!active)
+			lock (timer)
 			{
-				active = true;
-				UserActivityChanged(this, new UserActivityChangedEventArgs(true));
+				if (!active)
+				{
+					active = true;
+					UserActivityChanged(this, new UserActivityChangedEventArgs(true));
+				}
+				StartTimer();
 			}
-			StartTimer();
 		}
 
 		private bool RegisterKeyboardHook()

@@ -70,7 +70,10 @@ namespace myPBXwrap
         void pelvovo.RemoteMedia.IWebcamPreview.Close()
         {
             user = null;
-            this.Close();
+            this.Invoke((MethodInvoker)delegate()
+            {
+                this.Close();
+            });
         }
 
         void pelvovo.RemoteMedia.IWebcamPreview.SetUser(pelvovo.RemoteMedia.IWebcamPreviewUser user)

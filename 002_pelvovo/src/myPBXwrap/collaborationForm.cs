@@ -129,9 +129,9 @@ namespace myPBXwrap
                             else
                             {
                                 unshareButton.Visible = false;
-                                // Share is offered only once an application list has been
-                                // received.
-                                if (this.applications != null) shareButton.Visible = true;
+                                // Share is offered only once a non-empty application list has
+                                // been received.
+                                if (this.applications != null && this.applications.Length > 0) shareButton.Visible = true;
                                 else shareButton.Visible = false;
                             }
                         }
@@ -726,8 +726,10 @@ namespace myPBXwrap
             {
                 this.userPreview.startSharingApplication(selectedApplicationHwnd, selectedApplicationHwndInd, false);
                 // The entry carries an empty name; only Hwnd and is_desktop are used for matching.
+                // An application already shared is not added a second time.
                 Application app = new Application(selectedApplicationHwnd, "", selectedApplicationHwndInd);
-                this.appList.Add(app);
+                if (!this.appList.Exists(a => a.Hwnd == app.Hwnd && a.is_desktop == app.is_desktop))
+                    this.appList.Add(app);
                 rearrange_list(true);
                 shareButton.Visible = false;
                 unshareButton.Visible = true;
@@ -757,7 +759,7 @@ namespace myPBXwrap
         {
             if (e.Index < 0) return;
 
-            // A new Font is created on every draw and is never disposed.
+            // A new Font is created on every draw and disposed after it.
             Font font = new Font("Microsoft Sans Serif", 8);
             Brush brush = Brushes.Black;
             if (this.applications != null && this.applications.Length > e.Index)
@@ -769,6 +771,7 @@ namespace myPBXwrap
                 e.Graphics.DrawString(text, font, brush, e.Bounds);
                 e.DrawFocusRectangle();
             }
+            font.Dispose();
         }
 
         /// <summary>

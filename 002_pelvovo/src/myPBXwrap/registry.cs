@@ -6,7 +6,7 @@ namespace myPBXwrap
 {
     class registry
     {
-        public static RegistryKey getRegKey(RegistryKey root, string[] path)
+        public static RegistryKey getRegKey(RegistryKey root, string[] path, bool writable = true)
         {
             // A null path means the root key itself is used, with nothing created.
             if(path == null)
@@ -16,10 +16,14 @@ namespace myPBXwrap
                 RegistryKey k = root;
                 foreach (string name in path)
                 {
-                    // CreateSubKey opens the subkey if it exists and creates it if not, so reading
-                    // also creates every missing key along the path. A null result stops the walk
-                    // and the caller gets null.
-                    if ((k = k.CreateSubKey(name)) == null)
+                    // For writing, CreateSubKey opens the subkey if it exists and creates it if
+                    // not; reading opens it read-only. A null result stops the walk and the caller
+                    // gets null. Each key on the way is closed once its subkey is open.
+                    RegistryKey parent = k;
+                    k = writable ? k.CreateSubKey(name) : k.OpenSubKey(name);
+                    if (parent != root)
+                        parent.Close();
+                    if (k == null)
                         return null;
                 }
                 return k;
@@ -36,11 +40,14 @@ namespace myPBXwrap
             try
             {
                 RegistryKey k;
-                if ((k = getRegKey(root, path)) == null)
+                if ((k = getRegKey(root, path, false)) == null)
                     return defval;
                 object value;
                 // A value missing from the key reads as null, and that falls back to defval.
-                if ((value = k.GetValue(name)) == null)
+                value = k.GetValue(name);
+                if (k != root)
+                    k.Close();
+                if (value == null)
                     return defval;
                 return value;
             }
@@ -59,6 +66,8 @@ namespace myPBXwrap
                 if((k = getRegKey(root, path)) != null)
                 {
                     k.SetValue(name, value);
+                    if (k != root)
+                        k.Close();
                     return true;
                 }
             }

@@ -193,7 +193,7 @@ namespace pelvovo.OfficeIntegration
 		/// <summary>
 		/// Present only on IMessenger2; callers bound to IMessenger cannot reach it.
 		/// </summary>
-		[DispId(1313)]
+		[DispId(1309)]
 		MUASORT ContactsSortOrder
 		{
 			get;

@@ -532,7 +532,7 @@ namespace pelvovo.OfficeIntegration
             get;
         }
 
-        [DispId(1313)]
+        [DispId(1309)]
         MUASORT ContactsSortOrder
         {
             get;
@@ -754,7 +754,7 @@ namespace pelvovo.OfficeIntegration
             get;
         }
 
-        [DispId(1313)]
+        [DispId(1309)]
         MUASORT ContactsSortOrder
         {
             get;

@@ -101,8 +101,8 @@ namespace pelvovo.OfficeIntegration
 
             // Always reset Outlook registry on application start and sets UpAndRunning to true because the Outlook server process is not reused but recreated on each call.
             // Outlook connection is setup after the registry is created even while a Outlook client is not running
-            RegistryKey currentUser = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default);
-            keyOutlook = currentUser.CreateSubKey(@"Software\IM Providers\myPBX");
+            using (RegistryKey currentUser = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default))
+                keyOutlook = currentUser.CreateSubKey(@"Software\IM Providers\myPBX");
             // 1 marks the provider as running but not signed in; SetActive switches to 2 when
             // active and Stop writes 0.
             UpAndRunning(1);
@@ -117,6 +117,10 @@ namespace pelvovo.OfficeIntegration
 
             if (_gcTimer != null)
                 _gcTimer.Dispose();
+
+            // The provider key stays open from PreMessageLoop until here.
+            if (keyOutlook != null)
+                keyOutlook.Close();
         }
         public long Lock()
         {
@@ -391,15 +395,15 @@ namespace pelvovo.OfficeIntegration
                 trace.Trace("OfficeIntegration: EpRequestPresence: no 'h323' attribute given");
                 return;
             }
-            // Presence requests carry no email, so the name is built from h323 and domain only and
-            // can differ from the one built in EpRequestDisplay.
+            // Presence requests carry no email, so the name built from h323 and domain only can
+            // differ from the one built in EpRequestDisplay; the contact is found by its h323 too.
             string signin = BuildSigninName(h323, null);
 
             // we want to force updating the contact parameters setp by step, so that the 
             // normalize reply is not already available in the reply...
             foreach (VolatileContact contact in contacts)
             {
-                if (contact.signinName == signin)
+                if (contact.signinName == signin || contact.h323 == h323)
                 {
                     contact.Update(note, phoneStatus, imStatus, activity, hasCalls);
                     break;

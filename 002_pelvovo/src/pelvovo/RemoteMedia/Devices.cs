@@ -139,6 +139,7 @@ namespace pelvovo.RemoteMedia
 
 
 		[DllImport("DevicesWebsocket.dll", CallingConvention = CallingConvention.Cdecl)]
+		[return: MarshalAs(UnmanagedType.U1)]
 		public static extern bool GetLocalAddress(int id, StringBuilder buffer, int len);
 #endregion
 
@@ -225,7 +226,7 @@ namespace pelvovo.RemoteMedia
 			IntPtr hwptr = NativeConversion.AllocUTF8Buffer(hw);
 			IntPtr realmptr = NativeConversion.AllocUTF8Buffer(realm);
 
-			bool success = DeviceAuth(id, hwptr, reg, realmptr, nonce, path, username_, username_.Capacity, cnonce_, cnonce_.Capacity, digest_, digest_.Capacity);
+			bool success = DeviceAuth(id, hwptr, reg, realmptr, nonce, path, username_, username_.Capacity, digest_, digest_.Capacity, cnonce_, cnonce_.Capacity);
 
 			NativeConversion.FreeUTF8Buffer(hwptr);
 			NativeConversion.FreeUTF8Buffer(realmptr);

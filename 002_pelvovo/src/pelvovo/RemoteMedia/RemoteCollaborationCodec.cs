@@ -38,6 +38,7 @@ namespace pelvovo.RemoteMedia
         private bool TestMode { get; set; }
         private bool CollaborationShown { get; set; }
         private int ConnectedCodecCount { get; set; }
+        private System.Collections.Generic.HashSet<uint> ConnectedCodecs = new System.Collections.Generic.HashSet<uint>();
         private bool IsAnyCodecConnected { get { return ConnectedCodecCount > 0; } }
         private string LocalAddress { get; set; }
         private string[] LocalAddresses { get; set; }
@@ -412,6 +413,7 @@ namespace pelvovo.RemoteMedia
                 // The count is reset before the check, so the sharing window is always hidden
                 // here.
                 ConnectedCodecCount = 0;
+                ConnectedCodecs.Clear();
                 if (!IsAnyCodecConnected)
                 {
                     HideCollaboration();
@@ -431,6 +433,7 @@ namespace pelvovo.RemoteMedia
                     // All channels are deleted before the library is closed.
                     CollaborationDll.RemoteMediaDeleteAll();
                     ConnectedCodecCount = 0;
+                    ConnectedCodecs.Clear();
                     Trace.Trace("RemoteCollaborationCodec: Close - uninitialize collaboration library");
                     CollaborationDll.Close();
                     Trace.Trace("RemoteCollaborationCodec: Close - deregister event handlers");
@@ -638,9 +641,17 @@ namespace pelvovo.RemoteMedia
         /// </summary>
         private bool ApplicationInfoChanged()
         {
-            if (!updatingApps && appsTimer == null)
+            bool update;
+            // Checked and set under the timer's lock, so the native callback, the retry timer and
+            // ShareApplication never run an update at the same time.
+            lock (appsTimerLock)
             {
-                updatingApps = true;
+                update = !updatingApps && appsTimer == null;
+                if (update)
+                    updatingApps = true;
+            }
+            if (update)
+            {
                 if (Initialized && CollaborationShown)
                 {
                     Trace.Trace("RemoteCollaborationCodec: ApplicationInfoChanged");
@@ -687,8 +698,10 @@ namespace pelvovo.RemoteMedia
             if (CollaborationDll.RemoteMediaConnect((ushort)codec, User.ApplicationId, ref channels, iceControlling, out send))
             {
                 res = true;
-                // Counts successful connects only. DisconnectCollaboration decrements it.
-                ConnectedCodecCount++;
+                // Counts successful connects only, once per codec. DisconnectCollaboration
+                // decrements it.
+                if (ConnectedCodecs.Add(codec))
+                    ConnectedCodecCount++;
             }
             return res;
         }
@@ -699,8 +712,9 @@ namespace pelvovo.RemoteMedia
             bool res = false;
 
             // The count drops before the native call, whether or not the library disconnect
-            // succeeds.
-            ConnectedCodecCount--;
+            // succeeds, but only for a codec that connected.
+            if (ConnectedCodecs.Remove(codec))
+                ConnectedCodecCount--;
             // The window is hidden before the native disconnect. HideCollaboration only acts while
             // the window is shown, so the second call below matters only if it was shown again in
             // between.

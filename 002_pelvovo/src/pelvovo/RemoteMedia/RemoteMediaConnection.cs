@@ -114,8 +114,8 @@ namespace pelvovo.RemoteMedia
                 if (Connected && WebsocketInstanceId != -1)
                 {
                     Trace.Trace("RemoteMediaConnection({0}): Close - disconnect websocket connection", Name);
-                    RemoteMediaWebsocketDll.Close(WebsocketInstanceId);
                     Connected = false;
+                    RemoteMediaWebsocketDll.Close(WebsocketInstanceId);
                     ConnectedDevice = null;
                 }
             }
@@ -232,7 +232,7 @@ namespace pelvovo.RemoteMedia
                     Trace.Trace("RemoteMediaConnection({0}): RemoteMediaDisconnect {1} {2} {3}", Name, codec, reconnect ? "reconnect" : "", iceReuse ? "iceReuse" : "");
                     bool ok = Codec.RemoteMediaDisconnect(codec, reconnect, iceReuse);
                     Trace.Trace("RemoteMediaConnection({0}): RemoteMediaDisconnect {1}", Name, ok ? "OK" : "FAILED");
-                    return true;
+                    return ok;
                 }
             }
             Trace.Trace("RemoteMediaConnection({0}): RemoteMediaDisconnect failed (disconnecting)", Name);

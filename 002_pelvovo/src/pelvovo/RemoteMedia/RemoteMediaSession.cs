@@ -323,32 +323,41 @@ namespace pelvovo.RemoteMedia
 
         /// <summary>
         /// Called when the media link drops while Connected. No token is taken because no connect
-        /// attempt owns the session at that point.
+        /// attempt owns the session at that point; Lock keeps it apart from SetConfiguration and
+        /// Close, and a link they already closed is left to them.
         /// </summary>
         public void ConnectionLost()
         {
-            Trace.Trace("RemoteMediaSession({0}): ConnectionLost", Name);
-
-            if (RemoteMediaConnection != null)
+            lock (Lock)
             {
-                // Close RemoteMediaConnection first so that remote browser gets a Bye and can free its resources
-                RemoteMediaConnection.Close();
-                RemoteMediaConnection = null;
-            }
+                Trace.Trace("RemoteMediaSession({0}): ConnectionLost", Name);
 
-            if (DeviceConnection != null)
-            {
-                DeviceConnection.Close();
-                DeviceConnection = null;
-            }
+                if (State != RemoteMediaSessionState.Connected)
+                {
+                    return;
+                }
 
-            Codec.DeleteChannels();
+                if (RemoteMediaConnection != null)
+                {
+                    // Close RemoteMediaConnection first so that remote browser gets a Bye and can free its resources
+                    RemoteMediaConnection.Close();
+                    RemoteMediaConnection = null;
+                }
 
-            State = RemoteMediaSessionState.Idle;
+                if (DeviceConnection != null)
+                {
+                    DeviceConnection.Close();
+                    DeviceConnection = null;
+                }
 
-            if (!closing)
-            {
-                StartReconnectTimer();
+                Codec.DeleteChannels();
+
+                State = RemoteMediaSessionState.Idle;
+
+                if (!closing)
+                {
+                    StartReconnectTimer();
+                }
             }
         }
 

@@ -36,6 +36,7 @@ namespace pelvovo.RemoteMedia
         private const ushort DEFAULT_H264_PAYLOAD_TYPE = 102;
         private const ushort DEFAULT_VP8_PAYLOAD_TYPE = 107;
         private int ConnectedCodecCount { get; set; }
+        private System.Collections.Generic.HashSet<uint> ConnectedCodecs = new System.Collections.Generic.HashSet<uint>();
         private bool IsAnyCodecConnected { get { return ConnectedCodecCount > 0; } }
         private string LocalAddress { get; set; }
         private string[] LocalAddresses { get; set; }
@@ -192,6 +193,7 @@ namespace pelvovo.RemoteMedia
                 // The count is reset even when the library is not initialized, so the webcam
                 // preview logic no longer sees an active call.
                 ConnectedCodecCount = 0;
+                ConnectedCodecs.Clear();
                 Trace.Trace("RemoteVideoCodec: DeleteChannels complete");
             }
         }
@@ -469,7 +471,8 @@ namespace pelvovo.RemoteMedia
             if (VideoDll.RemoteMediaConnect((ushort)codec, User.selectedWebcamInd, User.WebcamsId, User.numWebcams, ref channels, iceControlling))
             {
                 ok = true;
-                ++ConnectedCodecCount;
+                if (ConnectedCodecs.Add(codec))
+                    ++ConnectedCodecCount;
             }
             return ok;
         }
@@ -479,9 +482,10 @@ namespace pelvovo.RemoteMedia
             Trace.Trace("RemoteVideoCodec: DisconnectVideo({0}{1}{2})", codec, reconnect ? ", reconnect" : "", iceReuse ? ", iceReuse" : "");
             bool ok;
             ok = VideoDll.RemoteMediaDisconnect((ushort)codec, reconnect, iceReuse);
-            // The count drops even when the native disconnect fails, and it is not checked against
-            // zero, so extra disconnects can make it negative.
-            --ConnectedCodecCount;
+            // The count drops even when the native disconnect fails, but only for a codec that
+            // connected, so a channel whose connect failed does not hide another active call.
+            if (ConnectedCodecs.Remove(codec))
+                --ConnectedCodecCount;
             return ok;
         }
 
@@ -583,10 +587,10 @@ namespace pelvovo.RemoteMedia
 
         private void SetWebcamId(int id)
         {
-            // WebcamInfo's result is used without a null check here, unlike in UpdateWebcam. A
-            // negative id is not rejected by this check.
+            // WebcamInfo gives null without a camera, as in UpdateWebcam. A negative id is not
+            // rejected by this check.
             Webcam[] mWebcams = VideoDll.WebcamInfo();
-            if (id < mWebcams.Length)
+            if (mWebcams != null && id < mWebcams.Length)
             {
                 User.WebcamsId = new string[mWebcams.Length];
                 User.selectedWebcamInd = 0;
@@ -605,7 +609,7 @@ namespace pelvovo.RemoteMedia
             }
             else
             {
-                Trace.Trace("RemoteVideoCodec: wrong webcam Id " + id + " l=" + mWebcams.Length);
+                Trace.Trace("RemoteVideoCodec: wrong webcam Id " + id + " l=" + (mWebcams != null ? mWebcams.Length : 0));
             }
         }
 

@@ -129,7 +129,7 @@ namespace pelvovo.RemoteVideo {
             // Hardware id and realm go as UTF-8 and are freed once the native call returns.
             IntPtr hwPtr = pelvovo.Common.NativeConversion.AllocUTF8Buffer(hw);
             IntPtr realmPtr = pelvovo.Common.NativeConversion.AllocUTF8Buffer(realm);
-            bool result = DeviceAuth(hwPtr, reg, realmPtr, nonce, path, username_b, username_b.Capacity, cnonce_b, cnonce_b.Capacity, digest_b, digest_b.Capacity);
+            bool result = DeviceAuth(hwPtr, reg, realmPtr, nonce, path, username_b, username_b.Capacity, digest_b, digest_b.Capacity, cnonce_b, cnonce_b.Capacity);
             pelvovo.Common.NativeConversion.FreeUTF8Buffer(hwPtr);
             pelvovo.Common.NativeConversion.FreeUTF8Buffer(realmPtr);
             // Success requires the native true and non-empty text in all three buffers.
@@ -144,6 +144,7 @@ namespace pelvovo.RemoteVideo {
         }
 
         [DllImport("DevicesWebsocket.dll", CallingConvention = CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.U1)]
         public static extern bool GetLocalAddress(StringBuilder buffer, int len);
 
     }

@@ -521,8 +521,9 @@ namespace pelvovo.RemoteVideo
                     trace.Trace("RemoteVideoConnection: Get device info finished");
 
                     String trc = "";
-                    foreach (Device device in pbxDeviceList)
-                        trc += "\n" + device.ToString();
+                    if (pbxDeviceList != null)
+                        foreach (Device device in pbxDeviceList)
+                            trc += "\n" + device.ToString();
                     trace.Trace("RemoteVideoConnection: Devices" + trc);
 
                     if (disconnecting)
