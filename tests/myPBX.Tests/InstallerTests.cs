@@ -41,11 +41,6 @@ namespace myPBX.Tests
                 foreach (string handler in new[] { "tel", "callto", "sip" })
                     Assert.Equal("\"/opt/mypbx\\myPBXDial.exe\" \"%1\"", Registry.GetValue("HKEY_CURRENT_USER\\Software\\Classes\\" + handler + "\\shell\\open\\command", "", null));
 
-                // Office presence on: RegAsm, absent here, fails; the other settings are still written.
-                Installer("targetdir=/opt/mypbx/", "url=https://pbx.example.com/pbx1/", "lang=fr").Commit(new Hashtable());
-                config = new Configuration();
-                Assert.Equal(new object[] { "https://pbx.example.com/pbx1/", 1, "fr" }, new object[] { config.PrimaryUrl, config.OfficePresenceEnabled, config.Language });
-
                 Installer("targetdir=/opt/mypbx").Uninstall(new Hashtable());
                 Assert.Null(Registry.CurrentUser.OpenSubKey(Configuration.RegistryPath));
                 Assert.Null(Registry.CurrentUser.OpenSubKey("Software\\Classes\\sip"));

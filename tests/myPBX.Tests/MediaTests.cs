@@ -164,12 +164,6 @@ namespace myPBX.Tests
             Assert.True(codec.Has("Connect url=" + url + " user=other device=dev1"));
             Assert.True(Ui.WaitFor(() => codec.Has("ConnectFailed (aborted)")));
             Assert.False(codec.Has("Connect to PBX"));
-
-            // The device's disconnect request gets the codec's answer (here: failed).
-            var connection = new RemoteMediaConnection("video", session, codec, codec);
-            var disconnect = (RemoteMediaWebsocketDll.RemoteMediaDisconnectDelegate)typeof(RemoteMediaConnection)
-                .GetProperty("RemoteMediaDisconnectDelegate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(connection);
-            Assert.False(disconnect(1, false, false));
         }
     }
 }

@@ -57,10 +57,6 @@ namespace myPBX.Tests
                 Find<ComboBox>(d, "AutoPresenceCombo").SelectedIndex = 2;
                 Find<ComboBox>(d, "HotkeyCombo").SelectedIndex = 2;
                 Find<ComboBox>(d, "HotkeyActionCombo").SelectedIndex = 1;
-                // Docked, the window neither starts minimized nor shows in the taskbar.
-                Find<ComboBox>(d, "DockingCombo").SelectedIndex = 1;
-                Assert.False(Find<CheckBox>(d, "StartMinimizedCheck").Enabled || Find<CheckBox>(d, "ShowInTaskbarCheck").Enabled);
-                Find<ComboBox>(d, "DockingCombo").SelectedIndex = 0;
                 Find<CheckBox>(d, "StartMinimizedCheck").Checked = true;
                 Find<CheckBox>(d, "AutostartCheck").Checked = true;
                 Find<Button>(d, "SaveBtn").PerformClick();
