@@ -37,8 +37,8 @@ namespace pelvovo.RemoteMedia
         private bool updatingParticipants { get; set; }
         private bool TestMode { get; set; }
         private bool CollaborationShown { get; set; }
-        private int ConnectedCodecCount { get; set; }
         private System.Collections.Generic.HashSet<uint> ConnectedCodecs = new System.Collections.Generic.HashSet<uint>();
+        private int ConnectedCodecCount { get { return ConnectedCodecs.Count; } }
         private bool IsAnyCodecConnected { get { return ConnectedCodecCount > 0; } }
         private string LocalAddress { get; set; }
         private string[] LocalAddresses { get; set; }
@@ -92,7 +92,7 @@ namespace pelvovo.RemoteMedia
             CollaborationShown = false;
             updatingApps = false;
             updatingParticipants = false;
-            ConnectedCodecCount = 0;
+            ConnectedCodecs.Clear();
             Lock = new object();
             TraceDelegate = new CollaborationDll.TraceDelegate(CollaborationTrace);
             ApplicationInfoChangedDelegate = new CollaborationDll.ApplicationInfoChangedDelegate(ApplicationInfoChanged);
@@ -412,7 +412,6 @@ namespace pelvovo.RemoteMedia
                 }
                 // The count is reset before the check, so the sharing window is always hidden
                 // here.
-                ConnectedCodecCount = 0;
                 ConnectedCodecs.Clear();
                 if (!IsAnyCodecConnected)
                 {
@@ -432,7 +431,6 @@ namespace pelvovo.RemoteMedia
                     Trace.Trace("RemoteCollaborationCodec: Close - close open channels");
                     // All channels are deleted before the library is closed.
                     CollaborationDll.RemoteMediaDeleteAll();
-                    ConnectedCodecCount = 0;
                     ConnectedCodecs.Clear();
                     Trace.Trace("RemoteCollaborationCodec: Close - uninitialize collaboration library");
                     CollaborationDll.Close();
@@ -698,10 +696,9 @@ namespace pelvovo.RemoteMedia
             if (CollaborationDll.RemoteMediaConnect((ushort)codec, User.ApplicationId, ref channels, iceControlling, out send))
             {
                 res = true;
-                // Counts successful connects only, once per codec. DisconnectCollaboration
-                // decrements it.
-                if (ConnectedCodecs.Add(codec))
-                    ConnectedCodecCount++;
+                // Records successful connects only, once per codec. DisconnectCollaboration
+                // removes the codec again.
+                ConnectedCodecs.Add(codec);
             }
             return res;
         }
@@ -713,8 +710,7 @@ namespace pelvovo.RemoteMedia
 
             // The count drops before the native call, whether or not the library disconnect
             // succeeds, but only for a codec that connected.
-            if (ConnectedCodecs.Remove(codec))
-                ConnectedCodecCount--;
+            ConnectedCodecs.Remove(codec);
             // The window is hidden before the native disconnect. HideCollaboration only acts while
             // the window is shown, so the second call below matters only if it was shown again in
             // between.

@@ -35,8 +35,8 @@ namespace pelvovo.RemoteMedia
         private string CurrentMonitorId { get; set; }
         private const ushort DEFAULT_H264_PAYLOAD_TYPE = 102;
         private const ushort DEFAULT_VP8_PAYLOAD_TYPE = 107;
-        private int ConnectedCodecCount { get; set; }
         private System.Collections.Generic.HashSet<uint> ConnectedCodecs = new System.Collections.Generic.HashSet<uint>();
+        private int ConnectedCodecCount { get { return ConnectedCodecs.Count; } }
         private bool IsAnyCodecConnected { get { return ConnectedCodecCount > 0; } }
         private string LocalAddress { get; set; }
         private string[] LocalAddresses { get; set; }
@@ -57,7 +57,7 @@ namespace pelvovo.RemoteMedia
             VideoWindow.GetHandles(out PreviewHandle, out VideoHandles[0], out VideoHandles[1], out VideoHandles[2], out VideoHandles[3]);
             WebcamWindow.GetHandle(out WebcamHandle);
             WebcamShown = false;
-            ConnectedCodecCount = 0;
+            ConnectedCodecs.Clear();
             CurrentMonitorId = null;
             Lock = new object();
             // Every callback delegate must exist before Init, because Init receives all of them at
@@ -192,7 +192,6 @@ namespace pelvovo.RemoteMedia
                     VideoDll.RemoteMediaDeleteAll();
                 // The count is reset even when the library is not initialized, so the webcam
                 // preview logic no longer sees an active call.
-                ConnectedCodecCount = 0;
                 ConnectedCodecs.Clear();
                 Trace.Trace("RemoteVideoCodec: DeleteChannels complete");
             }
@@ -471,8 +470,7 @@ namespace pelvovo.RemoteMedia
             if (VideoDll.RemoteMediaConnect((ushort)codec, User.selectedWebcamInd, User.WebcamsId, User.numWebcams, ref channels, iceControlling))
             {
                 ok = true;
-                if (ConnectedCodecs.Add(codec))
-                    ++ConnectedCodecCount;
+                ConnectedCodecs.Add(codec);
             }
             return ok;
         }
@@ -484,8 +482,7 @@ namespace pelvovo.RemoteMedia
             ok = VideoDll.RemoteMediaDisconnect((ushort)codec, reconnect, iceReuse);
             // The count drops even when the native disconnect fails, but only for a codec that
             // connected, so a channel whose connect failed does not hide another active call.
-            if (ConnectedCodecs.Remove(codec))
-                --ConnectedCodecCount;
+            ConnectedCodecs.Remove(codec);
             return ok;
         }
 
