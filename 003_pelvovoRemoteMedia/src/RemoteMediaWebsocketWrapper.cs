@@ -84,7 +84,7 @@ namespace pelvovo.RemoteMedia
             // collect them while the native library still holds their function pointers; passing
             // fresh delegates here would let a later callback hit a collected delegate.
             websocketId = RemoteMediaWebsocketDll.Connect(uri, user, pass, proxy,
-                this.close, this.auth, this.remoteMediaChannel, this.remoteMediaDelete, this.remoteMediaConnect, this.remoteMediaDisconnect, (RemoteMediaWebsocketDll.TraceDelegate)null);
+                this.close, this.auth, this.remoteMediaChannel, this.remoteMediaDelete, this.remoteMediaConnect, this.remoteMediaDisconnect, null);
 
             // A negative id from the library is an error code and is returned unchanged; any valid
             // id, zero or above, is reported as 0 and kept only in websocketId.
@@ -115,10 +115,8 @@ namespace pelvovo.RemoteMedia
 
         public bool GetLocalAddress(System.Text.StringBuilder buffer, int len)
         {
-            bool result;
             // The native library fills the caller's buffer, up to len characters.
-            result = RemoteMediaWebsocketDll.GetLocalAddress(websocketId, buffer, len);
-            return result;
+            return RemoteMediaWebsocketDll.GetLocalAddress(websocketId, buffer, len);
         }
 
         /*                                                                                                               */
@@ -161,28 +159,26 @@ namespace pelvovo.RemoteMedia
         {
             //*************************************
 
-            int defaultActiveValue = 0;
-
             // The ref and out parameters are boxed in WrapperObject so the host callback, which
             // only receives object arguments, can replace them; their Obj values are copied back
             // after it returns.
             WrapperObject resultWrapperObject = new WrapperObject(result);
-            WrapperObject defaultActiveWrapperObject = new WrapperObject(defaultActiveValue);
+            WrapperObject codecWrapperObject = new WrapperObject(0);
 
             //*************************************
 
             object wrapperResult;
 
-            // The argument order is fixed: the codec wrapper (defaultActiveWrapperObject) first, then the result
+            // The argument order is fixed: the codec wrapper first, then the result
             // wrapper. The channel strings displayname, stunServer, turnServer, turnUsername and
             // turnPassword are not passed to the host.
             wrapperResult = this.genericRemoteMediaChannel(threadId, objectName,
                 typeof(RemoteMediaWebsocketDll.RemoteMediaChannelDelegate).Name,
-                defaultActiveWrapperObject, resultWrapperObject);
+                codecWrapperObject, resultWrapperObject);
 
             // The host must leave the codec, an int, in this wrapper; any other value makes this cast
             // throw inside the native callback.
-            codec = (int)defaultActiveWrapperObject.Obj;
+            codec = (int)codecWrapperObject.Obj;
             result = resultWrapperObject.Obj;
 
             //*************************************
