@@ -147,9 +147,9 @@ namespace pelvovo.RemoteVideo
             // The handler sees copies in its args array, so any change it makes to defaultActive
             // or role is not passed back; only wrapperObj.Obj is copied back into result, which is
             // why result is boxed in a WrapperObject.
-            object result2 = genericRemoteMediaChannel.Invoke(threadId, objectName, typeof(VideoWebsocketDll.RemoteMediaChannelDelegate).Name, new object[] { role, id, defaultActive, wrapperObj });
+            object handlerResult = genericRemoteMediaChannel.Invoke(threadId, objectName, typeof(VideoWebsocketDll.RemoteMediaChannelDelegate).Name, new object[] { role, id, defaultActive, wrapperObj });
             result = wrapperObj.Obj;
-            return result2 != null && result2.GetType() == typeof(bool) && (bool)result2;
+            return handlerResult != null && handlerResult.GetType() == typeof(bool) && (bool)handlerResult;
         }
 
         private bool GenericRemoteMediaDelete()
