@@ -29,13 +29,13 @@ namespace pelvovo.RemoteMedia
         public bool Connect(string url, string user, string pass, string proxy)
         {
             Trace.Trace("DeviceConnection: Connect to url={0}", url);
-            int r = DevicesWebsocketDll.Connect(url, user, pass, proxy, CloseDelegate, TraceDelegate);
-            if (r < 0)
+            int instanceId = DevicesWebsocketDll.Connect(url, user, pass, proxy, CloseDelegate, TraceDelegate);
+            if (instanceId < 0)
             {
-                Trace.Trace("DeviceConnection: Connection failed (websocket error {0})", (WebsocketResult)(-r));
+                Trace.Trace("DeviceConnection: Connection failed (websocket error {0})", (WebsocketResult)(-instanceId));
                 return false;
             }
-            WebsocketInstanceId = r;
+            WebsocketInstanceId = instanceId;
             Trace.Trace("DeviceConnection: Connected on DevicesWebsocket Id={0}", WebsocketInstanceId);
             return true;
         }

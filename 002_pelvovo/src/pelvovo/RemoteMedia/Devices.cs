@@ -173,37 +173,36 @@ namespace pelvovo.RemoteMedia
 			{
 			ArrayList devices = new ArrayList();
 
-			object o;
-			bool ok = DeviceInfo(id, out o);
-			if (ok == true && o != null)
+			object info;
+			if (DeviceInfo(id, out info) && info != null)
 				{
-				object[] o1 = (object[])o;
-				for (int i = 0; i < o1.Length; i++)
+				object[] objects = (object[])info;
+				for (int i = 0; i < objects.Length; i++)
 					{
-					if (o1[i] is Array)
+					if (objects[i] is Array)
 						{
-						object[] o2 = (object[])o1[i];
-						if (o2.Length == 10)
+						object[] deviceFields = (object[])objects[i];
+						if (deviceFields.Length == 10)
 							{
-							ArrayList ls = new ArrayList();
-							if (o2[9] is Array)
+							ArrayList services = new ArrayList();
+							if (deviceFields[9] is Array)
 								{
-								object[] o3 = (object[])o2[9];
-								for (int j =0; j < o3.Length; j++)
+								object[] servicesFields = (object[])deviceFields[9];
+								for (int j =0; j < servicesFields.Length; j++)
 									{
-									if (o3[j] is Array)
+									if (servicesFields[j] is Array)
 										{
-										object[] o4 = (object[])o3[j];
-										if (o4.Length == 2)
+										object[] serviceFields = (object[])servicesFields[j];
+										if (serviceFields.Length == 2)
 											{
-											string type = (string)o4[0];
-											string url = (string)o4[1];
-											ls.Add(new Service(type, url));
+											string type = (string)serviceFields[0];
+											string url = (string)serviceFields[1];
+											services.Add(new Service(type, url));
 											}
 										}
 									}
 								}
-							devices.Add(new Device((string)o2[0], (string)o2[1], (string)o2[2], (string)o2[3], (string)o2[4], (string)o2[5], (string)o2[6], (uint)o2[7], (uint)o2[8], (Service[])ls.ToArray(typeof(Service))));
+							devices.Add(new Device((string)deviceFields[0], (string)deviceFields[1], (string)deviceFields[2], (string)deviceFields[3], (string)deviceFields[4], (string)deviceFields[5], (string)deviceFields[6], (uint)deviceFields[7], (uint)deviceFields[8], (Service[])services.ToArray(typeof(Service))));
 							}
 						}
 					}

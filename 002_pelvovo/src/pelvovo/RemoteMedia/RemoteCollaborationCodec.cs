@@ -63,7 +63,7 @@ namespace pelvovo.RemoteMedia
         private Application[] applications;
         private IntPtr iconHandle = IntPtr.Zero;
         private IntPtr thumbnailHandle = IntPtr.Zero;
-        private IntPtr prevHandle = IntPtr.Zero;
+        private IntPtr previewHandle = IntPtr.Zero;
         /// <summary>
         /// Index 0 is the video window handle and index 1 the webcam handle. Init receives them in
         /// this order.
@@ -101,10 +101,10 @@ namespace pelvovo.RemoteMedia
             NatMappingChangedDelegate = new CollaborationDll.NatMappingChangedDelegate(NatMappingChanged);
             ShowCollaborationDelegate = new CollaborationDll.ShowCollaborationDelegate(ShowCollaborationDel);
             Trace.Trace("RemoteCollaborationCodec: Initialize collaboration library");
-            AppSharingWindow.GetHandles(out prevHandle, out iconHandle, out thumbnailHandle);
+            AppSharingWindow.GetHandles(out previewHandle, out iconHandle, out thumbnailHandle);
             // A null certificate or key is passed with length 0. If Init fails, no network handler
             // is registered, no hook process is started, and every later call reports wrong state.
-            Initialized = CollaborationDll.Init(prevHandle, iconHandle, thumbnailHandle, VideoHandles, TraceDelegate,
+            Initialized = CollaborationDll.Init(previewHandle, iconHandle, thumbnailHandle, VideoHandles, TraceDelegate,
                                                 ApplicationInfoChangedDelegate,
                                                 ParticipantInfoChangedDelegate,
                                                 translateStringDelegate,
@@ -127,12 +127,12 @@ namespace pelvovo.RemoteMedia
 
         private void stopAppsTimer()
         {
-            bool lk = false;
+            bool lockTaken = false;
             try
             {
                 // Monitor.Enter with the ref flag lets the finally block release the lock only
                 // when it was actually taken.
-                Monitor.Enter(appsTimerLock, ref lk);
+                Monitor.Enter(appsTimerLock, ref lockTaken);
 
                 if (appsTimer != null)
                 {
@@ -145,7 +145,7 @@ namespace pelvovo.RemoteMedia
             }
             finally
             {
-                if (lk)
+                if (lockTaken)
                 {
                     Monitor.Exit(appsTimerLock);
                 }
@@ -154,10 +154,10 @@ namespace pelvovo.RemoteMedia
 
         private void startAppsTimer()
         {
-            bool lk = false;
+            bool lockTaken = false;
             try
             {
-                Monitor.Enter(appsTimerLock, ref lk);
+                Monitor.Enter(appsTimerLock, ref lockTaken);
 
                 // Starting again while a retry is already pending does nothing, so there is at
                 // most one pending retry.
@@ -172,7 +172,7 @@ namespace pelvovo.RemoteMedia
             }
             finally
             {
-                if (lk)
+                if (lockTaken)
                 {
                     Monitor.Exit(appsTimerLock);
                 }
@@ -193,10 +193,10 @@ namespace pelvovo.RemoteMedia
 
         private void stopPartTimer()
         {
-            bool lk = false;
+            bool lockTaken = false;
             try
             {
-                Monitor.Enter(partTimerLock, ref lk);
+                Monitor.Enter(partTimerLock, ref lockTaken);
 
                 if (partTimer != null)
                 {
@@ -206,7 +206,7 @@ namespace pelvovo.RemoteMedia
             }
             finally
             {
-                if (lk)
+                if (lockTaken)
                 {
                     Monitor.Exit(partTimerLock);
                 }
@@ -215,10 +215,10 @@ namespace pelvovo.RemoteMedia
 
         private void startPartTimer()
         {
-            bool lk = false;
+            bool lockTaken = false;
             try
             {
-                Monitor.Enter(partTimerLock, ref lk);
+                Monitor.Enter(partTimerLock, ref lockTaken);
                 if(partTimer == null) {
                     partTimer = new System.Timers.Timer();
                     partTimer.Elapsed += handlePartTimer;
@@ -228,7 +228,7 @@ namespace pelvovo.RemoteMedia
             }
             finally
             {
-                if (lk)
+                if (lockTaken)
                 {
                     Monitor.Exit(partTimerLock);
                 }
@@ -265,19 +265,19 @@ namespace pelvovo.RemoteMedia
             Process[] runningController = Process.GetProcessesByName("myHookController");
             if (runningController.Count() == 0)
             {
-                Process cmd = new Process();
-                cmd.StartInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + "myHookController.exe";
-                cmd.StartInfo.Arguments = "";
+                Process hookController = new Process();
+                hookController.StartInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + "myHookController.exe";
+                hookController.StartInfo.Arguments = "";
                 // If the file does not exist, the hook controller is never started and only a
                 // trace line records it.
-                cmd.StartInfo.UseShellExecute = true;
-                cmd.EnableRaisingEvents = true;
-                cmd.Exited += hookProcess_Exited;
+                hookController.StartInfo.UseShellExecute = true;
+                hookController.EnableRaisingEvents = true;
+                hookController.Exited += hookProcess_Exited;
                 if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + "myHookController.exe"))
                 {
                     try
                     {
-                        if (cmd.Start())
+                        if (hookController.Start())
                         {
                             Trace.Trace("RemoteCollaborationCodec: HookController Started!");
                         }
@@ -310,13 +310,13 @@ namespace pelvovo.RemoteMedia
                     // the interface setter and is null until then.
                     if ((LocalAddresses != null) && (LocalAddresses.Length > 0))
                     {
-                        ushort c;
+                        ushort channel;
                         // RTP ports are chosen by the library in 60000..60100. On success the
                         // ushort codec id is widened to int. Failures always report -1.
-                        if (CollaborationDll.RemoteMediaChannel(displayname, stunServer, turnServer, turnUsername, turnPassword, LocalAddresses, LocalAddresses.Length, RTP_PORT_MIN, RTP_PORT_MAX, DEFAULT_PAYLOAD_TYPE, out c, ref result))
+                        if (CollaborationDll.RemoteMediaChannel(displayname, stunServer, turnServer, turnUsername, turnPassword, LocalAddresses, LocalAddresses.Length, RTP_PORT_MIN, RTP_PORT_MAX, DEFAULT_PAYLOAD_TYPE, out channel, ref result))
                         {
-                            Trace.Trace("RemoteCollaborationCodec: RemoteMediaChannel ok codec={0} addr={1}", c, LocalAddress);
-                            codec = c;
+                            Trace.Trace("RemoteCollaborationCodec: RemoteMediaChannel ok codec={0} addr={1}", channel, LocalAddress);
+                            codec = channel;
                             return true;
                         }
                         else
@@ -584,21 +584,21 @@ namespace pelvovo.RemoteMedia
                 {
                     updatingParticipants = true;
                     Trace.Trace("RemoteCollaborationCodec: ParticipantsInfoChanged");
-                    Participant[] p = null;
+                    Participant[] participants = null;
                     if (IsAnyCodecConnected)
                     {
-                        p = UpdateParticipants();
+                        participants = UpdateParticipants();
 
                         // A null list means the library has no data yet, so the refresh is retried
                         // once after 2000 ms.
-                        if (p == null)
+                        if (participants == null)
                         {
                             startPartTimer();
                         }
                         else
                         {
-                            Trace.Trace("RemoteCollaborationCodec: ParticipantsInfoChanged update " + p.Length);
-                            AppSharingWindow.UpdateParticipants(p, User.SelectedPartIndex, User.ParticipantId, User.ParticipantConf);
+                            Trace.Trace("RemoteCollaborationCodec: ParticipantsInfoChanged update " + participants.Length);
+                            AppSharingWindow.UpdateParticipants(participants, User.SelectedPartIndex, User.ParticipantId, User.ParticipantConf);
                         }
                     }
 
@@ -751,14 +751,12 @@ namespace pelvovo.RemoteMedia
         /// </summary>
         private Application[] UpdateApplication(bool wait)
         {
-            Application[] result = CollaborationDll.ApplicationInfo(wait);
-            return result;
+            return CollaborationDll.ApplicationInfo(wait);
         }
 
         private Participant[] UpdateParticipants()
         {
-            Participant[] result = CollaborationDll.ParticipantInfo();
-            return result;
+            return CollaborationDll.ParticipantInfo();
         }
 
         private void ShowCollaboration()
@@ -821,23 +819,23 @@ namespace pelvovo.RemoteMedia
                         // imageres.dll is used.
                         if (ap.Hwnd == 0)
                         {
-                            using (var c = System.Drawing.Icon.ExtractAssociatedIcon("C:\\Windows\\System32\\imageres.dll"))
+                            using (var appIcon = System.Drawing.Icon.ExtractAssociatedIcon("C:\\Windows\\System32\\imageres.dll"))
                             {
-                                if (c != null)
+                                if (appIcon != null)
                                 {
                                     // A zero-size icon skips this application entirely, leaving it
                                     // with no PNG.
-                                    if (c.Height == 0 || c.Width == 0)
+                                    if (appIcon.Height == 0 || appIcon.Width == 0)
                                         continue;
-                                    using (var i = c.ToBitmap())
+                                    using (var bitmap = appIcon.ToBitmap())
                                     {
-                                        using (var result = new System.Drawing.Bitmap(i, new System.Drawing.Size(20, 20)))
+                                        using (var scaled = new System.Drawing.Bitmap(bitmap, new System.Drawing.Size(20, 20)))
                                         {
-                                            if (result != null)
+                                            if (scaled != null)
                                             {
                                                 try
                                                 {
-                                                    result.Save(temppath, System.Drawing.Imaging.ImageFormat.Png);
+                                                    scaled.Save(temppath, System.Drawing.Imaging.ImageFormat.Png);
                                                 }
                                                 catch { }
                                             }
@@ -873,21 +871,21 @@ namespace pelvovo.RemoteMedia
                             }
                             if (icon != IntPtr.Zero)
                             {
-                                using (var c = System.Drawing.Icon.FromHandle(icon))
+                                using (var appIcon = System.Drawing.Icon.FromHandle(icon))
                                 {
-                                    if (c != null)
+                                    if (appIcon != null)
                                     {
-                                        if (c.Height == 0 || c.Width == 0)
+                                        if (appIcon.Height == 0 || appIcon.Width == 0)
                                             continue;
-                                        using (var i = c.ToBitmap())
+                                        using (var bitmap = appIcon.ToBitmap())
                                         {
-                                            using (var result = new System.Drawing.Bitmap(i, new System.Drawing.Size(20, 20)))
+                                            using (var scaled = new System.Drawing.Bitmap(bitmap, new System.Drawing.Size(20, 20)))
                                             {
-                                                if (result != null)
+                                                if (scaled != null)
                                                 {
                                                     try
                                                     {
-                                                        result.Save(temppath, System.Drawing.Imaging.ImageFormat.Png);
+                                                        scaled.Save(temppath, System.Drawing.Imaging.ImageFormat.Png);
                                                     }
                                                     catch { }
                                                 }
@@ -902,21 +900,21 @@ namespace pelvovo.RemoteMedia
                                 icon = User32.LoadIcon(IntPtr.Zero, User32.IDI_WINLOGO);
                                 if (icon != IntPtr.Zero)
                                 {
-                                    using (var c = System.Drawing.Icon.FromHandle(icon))
+                                    using (var appIcon = System.Drawing.Icon.FromHandle(icon))
                                     {
-                                        if (c != null)
+                                        if (appIcon != null)
                                         {
-                                            if (c.Height == 0 || c.Width == 0)
+                                            if (appIcon.Height == 0 || appIcon.Width == 0)
                                                 continue;
-                                            using (var i = c.ToBitmap())
+                                            using (var bitmap = appIcon.ToBitmap())
                                             {
-                                                using (var result = new System.Drawing.Bitmap(i, new System.Drawing.Size(20, 20)))
+                                                using (var scaled = new System.Drawing.Bitmap(bitmap, new System.Drawing.Size(20, 20)))
                                                 {
-                                                    if (result != null)
+                                                    if (scaled != null)
                                                     {
                                                         try
                                                         {
-                                                            result.Save(temppath, System.Drawing.Imaging.ImageFormat.Png);
+                                                            scaled.Save(temppath, System.Drawing.Imaging.ImageFormat.Png);
                                                         }
                                                         catch { }
                                                     }

@@ -70,21 +70,21 @@ namespace pelvovo.RemoteMedia
                 ConnectedDevice = device;
 
                 // connect websocket
-                uint httpPort = tls ? (uint)443 : (uint)80;
+                uint defaultPort = tls ? (uint)443 : (uint)80;
                 uint port = tls ? device.HttpsPort : device.HttpPort;
                 string url = string.Format("{0}://{1}{2}/{3}/websocket",
                         tls ? "wss" : "ws", 
                         (!string.IsNullOrWhiteSpace(device.RegistrationAddress) && device.RegistrationAddress != "127.0.0.1") ? device.RegistrationAddress : device.Address,
-                        (port == httpPort) ? "" : ":" + port, service.ModuleName);
+                        (port == defaultPort) ? "" : ":" + port, service.ModuleName);
                 Trace.Trace("RemoteMediaConnection({0}): Connect to url={1}", Name, url);
                 // A negative return is a negated WebsocketResult error code; zero or more is the
                 // instance id later passed to Close.
-                int r = RemoteMediaWebsocketDll.Connect(url, null, null, proxy, WebsocketCloseDelegate, WebsocketAuthDelegate, RemoteMediaChannelDelegate, 
+                int instanceId = RemoteMediaWebsocketDll.Connect(url, null, null, proxy, WebsocketCloseDelegate, WebsocketAuthDelegate, RemoteMediaChannelDelegate, 
                         RemoteMediaDeleteDelegate, RemoteMediaConnectDelegate, RemoteMediaDisconnectDelegate, TraceDelegate);
-                if (r < 0)
+                if (instanceId < 0)
                 {
                     // some error
-                    WebsocketResult result = (WebsocketResult)(-r);
+                    WebsocketResult result = (WebsocketResult)(-instanceId);
                     WebsocketInstanceId = -1;
                     Trace.Trace("RemoteMediaConnection({0}): Connection failed (websocket error {1})", Name, result);
                     Connected = false;
@@ -92,7 +92,7 @@ namespace pelvovo.RemoteMedia
                     return false;
                 }
                 //  ok
-                WebsocketInstanceId = r;
+                WebsocketInstanceId = instanceId;
                 Trace.Trace("RemoteMediaConnection({0}): Connected on RemoteMediaWebsocket Id={1}", Name, WebsocketInstanceId);
                 Connected = true;
                 return true;

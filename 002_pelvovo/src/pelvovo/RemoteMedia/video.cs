@@ -95,15 +95,15 @@ namespace pelvovo.RemoteMedia
                     // null or empty, no channel is created and codec is -1.
                     if (LocalAddresses != null && LocalAddresses.Length > 0)
                     {
-                        ushort v;
+                        ushort channel;
                         // The RTP ports come from the range 50000 to 50100. The payload types
-                        // offer H.264 as 102 and VP8 as 107. v receives the native channel id,
+                        // offer H.264 as 102 and VP8 as 107. channel receives the native channel id,
                         // which is returned to the caller as codec.
                         if (VideoDll.RemoteMediaChannel(stunServer, turnServer, turnUsername, turnPassword, LocalAddresses, LocalAddresses.Length,
-                            RTP_PORT_MIN, RTP_PORT_MAX, DEFAULT_H264_PAYLOAD_TYPE, DEFAULT_VP8_PAYLOAD_TYPE, out v, ref result))
+                            RTP_PORT_MIN, RTP_PORT_MAX, DEFAULT_H264_PAYLOAD_TYPE, DEFAULT_VP8_PAYLOAD_TYPE, out channel, ref result))
                         {
-                            Trace.Trace("RemoteVideoCodec: RemoteMediaChannel ok {0} {1}", v, LocalAddress);
-                            codec = v;
+                            Trace.Trace("RemoteVideoCodec: RemoteMediaChannel ok {0} {1}", channel, LocalAddress);
+                            codec = channel;
                             return true;
                         }
                         else
@@ -478,8 +478,7 @@ namespace pelvovo.RemoteMedia
         private bool DisconnectVideo(uint codec, bool reconnect, bool iceReuse)
         {
             Trace.Trace("RemoteVideoCodec: DisconnectVideo({0}{1}{2})", codec, reconnect ? ", reconnect" : "", iceReuse ? ", iceReuse" : "");
-            bool ok;
-            ok = VideoDll.RemoteMediaDisconnect((ushort)codec, reconnect, iceReuse);
+            bool ok = VideoDll.RemoteMediaDisconnect((ushort)codec, reconnect, iceReuse);
             // The count drops even when the native disconnect fails, but only for a codec that
             // connected, so a channel whose connect failed does not hide another active call.
             ConnectedCodecs.Remove(codec);
@@ -488,35 +487,35 @@ namespace pelvovo.RemoteMedia
 
         private Webcam[] UpdateWebcam()
         {
-            Webcam[] mWebcams = VideoDll.WebcamInfo();
-            string mSelected = User.selectedWebcamId;
+            Webcam[] webcams = VideoDll.WebcamInfo();
+            string savedWebcamId = User.selectedWebcamId;
             bool found = false;
             // The list is cleared first, so an empty result from WebcamInfo leaves no stale ids
             // behind.
             User.WebcamsId = null;
-            if (mWebcams != null)
+            if (webcams != null)
             {
                 int i = 0;
-                User.WebcamsId = new string[mWebcams.Length];
-                foreach (Webcam wtest in mWebcams)
+                User.WebcamsId = new string[webcams.Length];
+                foreach (Webcam webcam in webcams)
                 {
-                    if (wtest.Id == mSelected)
+                    if (webcam.Id == savedWebcamId)
                     {
-                        Trace.Trace("RemoteVideoCodec: Use saved webcam " + wtest.Id);
+                        Trace.Trace("RemoteVideoCodec: Use saved webcam " + webcam.Id);
                         User.selectedWebcamInd = i;
                         found = true;
                     }
-                    User.WebcamsId[i] = wtest.Id;
+                    User.WebcamsId[i] = webcam.Id;
                     i++;
                 }
-                User.numWebcams = mWebcams.Length;
+                User.numWebcams = webcams.Length;
                 // If the saved id is gone, the first webcam is used. For example, with cameras A
                 // and B and a saved C, the selection becomes A at index 0. With no cameras, the
                 // old id and index are kept.
-                if (!found && mWebcams.Length > 0)
+                if (!found && webcams.Length > 0)
                 {
                     Trace.Trace("RemoteVideoCodec: Saved webcam not found, use first");
-                    User.selectedWebcamId = mWebcams[0].Id;
+                    User.selectedWebcamId = webcams[0].Id;
                     User.selectedWebcamInd = 0;
                 }
             }
@@ -528,7 +527,7 @@ namespace pelvovo.RemoteMedia
                 User.WebcamsId = null;
                 User.numWebcams = 0;
             }
-            return mWebcams;
+            return webcams;
         }
 
         private void ShowWebcam()
@@ -586,27 +585,27 @@ namespace pelvovo.RemoteMedia
         {
             // WebcamInfo gives null without a camera, as in UpdateWebcam. A negative id is not
             // rejected by this check.
-            Webcam[] mWebcams = VideoDll.WebcamInfo();
-            if (mWebcams != null && id < mWebcams.Length)
+            Webcam[] webcams = VideoDll.WebcamInfo();
+            if (webcams != null && id < webcams.Length)
             {
-                User.WebcamsId = new string[mWebcams.Length];
+                User.WebcamsId = new string[webcams.Length];
                 User.selectedWebcamInd = 0;
                 // The first webcam is the default until the loop reaches index id.
-                User.selectedWebcamId = mWebcams[0].Id;
-                for (int i = 0; i < mWebcams.Length; i++)
+                User.selectedWebcamId = webcams[0].Id;
+                for (int i = 0; i < webcams.Length; i++)
                 {
                     if (i == id)
                     {
-                        User.selectedWebcamId = mWebcams[i].Id;
+                        User.selectedWebcamId = webcams[i].Id;
                         User.selectedWebcamInd = i;
                     }
-                    User.WebcamsId[i] = mWebcams[i].Id;
+                    User.WebcamsId[i] = webcams[i].Id;
                 }
-                User.numWebcams = mWebcams.Length;
+                User.numWebcams = webcams.Length;
             }
             else
             {
-                Trace.Trace("RemoteVideoCodec: wrong webcam Id " + id + " l=" + (mWebcams != null ? mWebcams.Length : 0));
+                Trace.Trace("RemoteVideoCodec: wrong webcam Id " + id + " l=" + (webcams != null ? webcams.Length : 0));
             }
         }
 

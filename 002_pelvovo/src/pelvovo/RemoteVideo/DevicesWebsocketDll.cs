@@ -47,18 +47,17 @@ namespace pelvovo.RemoteVideo {
         {
             ArrayList devices = new ArrayList();
             Object info;
-            bool result = DeviceInfo(out info);
-            if (result && info != null)
+            if (DeviceInfo(out info) && info != null)
             {
                 Object[] objects = (Object[])info;
 
-                for (int i1 = 0; i1 < objects.Length; i1++)
+                for (int i = 0; i < objects.Length; i++)
                 {
                     // Entries that are not arrays, or that do not have exactly 10 fields, are
                     // skipped silently.
-                    if (objects[i1] is System.Array)
+                    if (objects[i] is System.Array)
                     {
-                        Object[] deviceFields = (Object[])objects[i1];
+                        Object[] deviceFields = (Object[])objects[i];
                         if (deviceFields.Length == 10)
                         {
                             // services array
@@ -69,11 +68,11 @@ namespace pelvovo.RemoteVideo {
                             if (deviceFields[9] is System.Array)
                             {
                                 Object[] servicesFields = (Object[])deviceFields[9];
-                                for (int i3 = 0; i3 < servicesFields.Length; i3++)
+                                for (int j = 0; j < servicesFields.Length; j++)
                                 {
-                                    if (servicesFields[i3] is System.Array)
+                                    if (servicesFields[j] is System.Array)
                                     {
-                                        Object[] serviceFields = (Object[])servicesFields[i3];
+                                        Object[] serviceFields = (Object[])servicesFields[j];
                                         if (serviceFields.Length == 2)
                                         {
                                             String type = (String)serviceFields[0];
@@ -103,8 +102,7 @@ namespace pelvovo.RemoteVideo {
                     }
                 }
 
-                Device[] result2 = (Device[])devices.ToArray(typeof(Device));
-                return result2;
+                return (Device[])devices.ToArray(typeof(Device));
             }
             return null;
         }

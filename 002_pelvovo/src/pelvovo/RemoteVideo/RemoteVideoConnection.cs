@@ -520,11 +520,11 @@ namespace pelvovo.RemoteVideo
 
                     trace.Trace("RemoteVideoConnection: Get device info finished");
 
-                    String trc = "";
+                    String devicesText = "";
                     if (pbxDeviceList != null)
                         foreach (Device device in pbxDeviceList)
-                            trc += "\n" + device.ToString();
-                    trace.Trace("RemoteVideoConnection: Devices" + trc);
+                            devicesText += "\n" + device.ToString();
+                    trace.Trace("RemoteVideoConnection: Devices" + devicesText);
 
                     if (disconnecting)
                     {
@@ -1057,10 +1057,10 @@ namespace pelvovo.RemoteVideo
             {
                 // stop video stream
                 trace.Trace("RemoteVideoConnection: CloseVideoChannel (RemoteMediaDisconnect)");
-                DisconnectVideo((uint)0);
-                DisconnectVideo((uint)1);
-                DisconnectVideo((uint)2);
-                DisconnectVideo((uint)3);
+                DisconnectVideo(0);
+                DisconnectVideo(1);
+                DisconnectVideo(2);
+                DisconnectVideo(3);
 
                 trace.Trace("RemoteVideoConnection: CloseVideoChannel (RemoteMediaDelete)");
                 VideoDll.RemoteMediaDelete();
@@ -1084,8 +1084,8 @@ namespace pelvovo.RemoteVideo
             trace.Trace("RemoteVideoConnection: ConnectVideo({0})", codec);
             if (codec >= 0 && codec < codecConnected.Length && !codecConnected[codec])
             {
-                bool isConnected = IsAnyCodecConnected();
-                if (!isConnected)
+                bool wasAnyCodecConnected = IsAnyCodecConnected();
+                if (!wasAnyCodecConnected)
                 {
                     HideWebcam();
                     UpdateWebcam();
@@ -1095,7 +1095,7 @@ namespace pelvovo.RemoteVideo
                 if (VideoDll.RemoteMediaConnect(address, port, sendPayloadType, recvPayloadTypeChanged, (ushort)codec, application.WebcamId))
                 {
                     result = true;
-                    if (!isConnected)
+                    if (!wasAnyCodecConnected)
                     {
                         VideoDll.videoPreviewOn(previewHandle, false, application.WebcamId);
                     }
