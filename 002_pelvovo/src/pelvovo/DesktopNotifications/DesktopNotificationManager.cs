@@ -122,10 +122,10 @@ namespace pelvovo.DesktopNotifications {
             }
         }
         void IDesktopNotificationManager.Remove(int id) {
-            int slot = Notifications.FindIndex(n => n.Id == id);
-            if (slot >= 0) {
-                DesktopNotification notification = Notifications[slot];
-                Notifications.RemoveAt(slot);
+            int index = Notifications.FindIndex(n => n.Id == id);
+            if (index >= 0) {
+                DesktopNotification notification = Notifications[index];
+                Notifications.RemoveAt(index);
                 notification.Close();
                 Place();
             }

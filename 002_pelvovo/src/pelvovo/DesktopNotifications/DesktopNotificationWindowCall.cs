@@ -67,11 +67,11 @@ namespace pelvovo.DesktopNotifications {
             // Only the first two lines of Text are shown and any further lines are dropped. Split
             // always yields at least one element, and a "\r\n" break leaves '\r' at the end of the
             // first line.
-            string[] display = Notification.Text.Split('\n');
-            int count = display.Length;
+            string[] lines = Notification.Text.Split('\n');
+            int count = lines.Length;
             title.Text = Notification.Title;
-            text.Text = count > 0 ? display[0] : "";
-            text2.Text = count > 1 ? display[1] : "";
+            text.Text = count > 0 ? lines[0] : "";
+            text2.Text = count > 1 ? lines[1] : "";
             acceptButton.Visible = Notification.CanAccept;
             rejectButton.Visible = Notification.CanReject;
 

@@ -55,19 +55,19 @@ namespace pelvovo.OfficeIntegration
         /// <summary>
         /// Only these six values are accepted; anything else throws E_UNEXPECTED.
         /// </summary>
-        public static AVAILABILITY GetAvailability(string a)
+        public static AVAILABILITY GetAvailability(string availability)
         {
-            if (a == AVAILABILITY.APPEAR_OFFLINE.ToString())
+            if (availability == AVAILABILITY.APPEAR_OFFLINE.ToString())
                 return AVAILABILITY.APPEAR_OFFLINE;
-            if (a == AVAILABILITY.AVAILABLE.ToString())
+            if (availability == AVAILABILITY.AVAILABLE.ToString())
                 return AVAILABILITY.AVAILABLE;
-            if (a == AVAILABILITY.AWAY.ToString())
+            if (availability == AVAILABILITY.AWAY.ToString())
                 return AVAILABILITY.AWAY;
-            if (a == AVAILABILITY.BE_RIGHT_BACK.ToString())
+            if (availability == AVAILABILITY.BE_RIGHT_BACK.ToString())
                 return AVAILABILITY.BE_RIGHT_BACK;
-            if (a == AVAILABILITY.BUSY.ToString())
+            if (availability == AVAILABILITY.BUSY.ToString())
                 return AVAILABILITY.BUSY;
-            if (a == AVAILABILITY.DO_NOT_DISTURB.ToString())
+            if (availability == AVAILABILITY.DO_NOT_DISTURB.ToString())
                 return AVAILABILITY.DO_NOT_DISTURB;
             throw new CustomException(MSG_ERRORS.E_UNEXPECTED);
         }

@@ -82,7 +82,7 @@ namespace pelvovo.OfficeIntegration
 	/// late-bound callers may dispatch by number against either interface.
 	/// </summary>
 	[ComVisibleAttribute(true),
-	 TypeLibTypeAttribute(0x1040),
+	 TypeLibTypeAttribute(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FDispatchable),
 	 GuidAttribute("D50C3286-0F89-48F8-B204-3604629DEE10")]
 	public interface IMessenger2
 	{
@@ -216,7 +216,7 @@ namespace pelvovo.OfficeIntegration
 	/// callers bound to it.
 	/// </summary>
 	[ComVisibleAttribute(true),
-	 TypeLibTypeAttribute(0x1040),
+	 TypeLibTypeAttribute(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FDispatchable),
 	 GuidAttribute("D50C3186-0F89-48F8-B204-3604629DEE10")]
 	public interface IMessenger
 	{
@@ -335,7 +335,7 @@ namespace pelvovo.OfficeIntegration
 	/// method order or names.
 	/// </summary>
 	[ComVisibleAttribute(true), InterfaceTypeAttribute(ComInterfaceType.InterfaceIsIDispatch),
-	 TypeLibTypeAttribute(0x1010), GuidAttribute("C9A6A6B6-9BC1-43A5-B06B-E58874EEBC96")]
+	 TypeLibTypeAttribute(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FHidden), GuidAttribute("C9A6A6B6-9BC1-43A5-B06B-E58874EEBC96")]
 
 
 	public interface DMessengerEvents

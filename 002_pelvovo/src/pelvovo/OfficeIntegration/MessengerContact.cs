@@ -178,10 +178,10 @@ namespace pelvovo.OfficeIntegration
 
         void StatusChanged()
         {
-            UCOfficeIntegration o = UC;
-            o.uc_OnContactStatusChange(this);
+            UCOfficeIntegration owner = UC;
+            owner.uc_OnContactStatusChange(this);
             if (isSelf)
-                o.uc_OnMyStatusChange(Status);
+                owner.uc_OnMyStatusChange(Status);
         }
 
         public string FriendlyName

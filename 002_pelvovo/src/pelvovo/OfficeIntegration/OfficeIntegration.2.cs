@@ -972,7 +972,7 @@ namespace pelvovo.OfficeIntegration
     }
     #endregion
 
-    #region "MessengerSerice"
+    #region "MessengerService"
 
     /// <summary>
     /// This GUID differs from the IMessengerServices GUID in only one character. Do not mix up the
@@ -1027,7 +1027,7 @@ namespace pelvovo.OfficeIntegration
     #region "MessengerServices"
     /// <summary>
     /// DispId 0 makes Item the default member, so scripting clients can write services(i). DispId
-    /// -4 is DISPID_NEWENUM, which drives For Each. TypeLibFunc(1) marks the enumerator as
+    /// -4 is DISPID_NEWENUM, which drives For Each. TypeLibFunc(FRestricted) marks the enumerator as
     /// restricted, which hides it from scripting browsers.
     /// </summary>
     [ComVisible(true), Guid("2E50547B-A8AA-4F60-B57E-1F414711007B"), TypeLibType(TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)]
@@ -1054,7 +1054,7 @@ namespace pelvovo.OfficeIntegration
         /// The new keyword hides IEnumerable.GetEnumerator so that the COM-visible enumerator
         /// carries DispId -4.
         /// </summary>
-        [DispId(-4), TypeLibFunc(1)]
+        [DispId(-4), TypeLibFunc(TypeLibFuncFlags.FRestricted)]
         new System.Collections.IEnumerator GetEnumerator();
     }
     #endregion

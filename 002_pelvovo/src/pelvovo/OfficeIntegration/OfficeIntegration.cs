@@ -50,15 +50,15 @@ namespace pelvovo.OfficeIntegration
 
         internal void PreMessageLoop()
         {
-            // register ucoix class factory
-            Guid ucoixClassId = new Guid("FC909D20-71DF-4C40-8433-024AFF661D38");
+            // register UCOfficeIntegration class factory
+            Guid ucOfficeIntegrationClassId = new Guid(Guids.UCOfficeIntegrationClassId);
             int hr = 0; 
             bool registered = true;
             try
             {
                 // Registered suspended so that no client can create objects before the whole setup
                 // is done; CoResumeClassObjects below makes the class available.
-                hr = COMNative.CoRegisterClassObject(ref ucoixClassId,
+                hr = COMNative.CoRegisterClassObject(ref ucOfficeIntegrationClassId,
                 new UCOfficeIntegrationClassFactory(parent, trace, this),
                 (CLSCTX.LOCAL_SERVER),
                 (REGCLS.MULTIPLEUSE | REGCLS.SUSPENDED),
@@ -73,8 +73,7 @@ namespace pelvovo.OfficeIntegration
             }
             catch (Exception e)
             {
-                String msg = e.ToString();
-                trace.Trace("OfficeIntegration: ERROR CoRegisterClassObject: {0}", msg);
+                trace.Trace("OfficeIntegration: ERROR CoRegisterClassObject: {0}", e.ToString());
             }
             // hr stays 0 when the call itself threw, so an exception is only traced and startup
             // continues without a registration cookie.
@@ -125,15 +124,14 @@ namespace pelvovo.OfficeIntegration
         public long Lock()
         {
             // Increase ref on lock (every created object causes lock count to increase)
-            long refCnt = Interlocked.Increment(ref _nLockCnt);
-            return refCnt;
+            return Interlocked.Increment(ref _nLockCnt);
         }
         public long Unlock()
         {
             // Decrease ref on lock (every destroyed object causes lock count to decrease)
             long refCnt = Interlocked.Decrement(ref _nLockCnt);
             // The last released object removes the ProcessId value and signals the shutdown wait
-            // in CheckGarbageColletion.
+            // in CheckGarbageCollection.
             if (refCnt == 0)
             {
                 // Unregister at outlook (this will unregister even the items, created by the 'other' instance.
@@ -193,13 +191,13 @@ namespace pelvovo.OfficeIntegration
             }
         }
 
-        void CheckGarbageColletion(bool ret)
+        void CheckGarbageCollection(bool ret)
         {
             long refcount = Interlocked.Read(ref _nLockCnt);
 
             // The timer is sped up to fire after 1 ms and every 500 ms so that finalizers run soon
             // and the lock count can reach zero while Stop waits.
-            _gcTimer.Change(Convert.ToInt32(1), Convert.ToInt32(500));
+            _gcTimer.Change(1, 500);
             // Waiting only makes sense when the shutdown notifications all succeeded, objects
             // still hold locks and no COM interface has faulted; otherwise the event may never be
             // set.
@@ -207,8 +205,8 @@ namespace pelvovo.OfficeIntegration
             {
 
                 // Wait on garbage collection to finish
-                bool singaled = autoReset.WaitOne(5000);
-                trace.Trace("OfficeIntegration: Garbage collection finished: {0}", singaled);
+                bool signaled = autoReset.WaitOne(5000);
+                trace.Trace("OfficeIntegration: Garbage collection finished: {0}", signaled);
             }
             else if (exceptionHandled)
             {
@@ -246,7 +244,7 @@ namespace pelvovo.OfficeIntegration
             System.GC.Collect();
 
             // check garbage coll.
-            CheckGarbageColletion(ret);
+            CheckGarbageCollection(ret);
 
         }
 
@@ -279,12 +277,12 @@ namespace pelvovo.OfficeIntegration
                 {
                     // The count is captured once and index 0 is removed each pass, so every
                     // contact is released even though the collection shrinks while looping.
-                    for (int i = uc.contacts.Count, j = 0; j < i; j++)
+                    for (int count = uc.contacts.Count, j = 0; j < count; j++)
                     {
                         MessengerContact contact = (MessengerContact)uc.contacts.Item(0);
-                        IntPtr ptr2 = (IntPtr)uc.contacts.contacts[0];
+                        IntPtr contactPtr = (IntPtr)uc.contacts.contacts[0];
                         uc.contacts.Remove(contact);
-                        Marshal.Release(ptr2);
+                        Marshal.Release(contactPtr);
                         contact = null;
                     }
 
@@ -323,25 +321,25 @@ namespace pelvovo.OfficeIntegration
         public void EpRequestComplete(string name)
         {
             parent.EpRequestComplete(name);
-            VolatileContact obsolete = null;
-            foreach (VolatileContact t in contacts)
+            VolatileContact contact = null;
+            foreach (VolatileContact candidate in contacts)
             {
                 // Sign-in names are stored in lower case, so the incoming name is lowered for the
                 // match.
-                if (t.signinName == name.ToLower())
+                if (candidate.signinName == name.ToLower())
                 {
-                    obsolete = t;
+                    contact = candidate;
                     break;
                 }
             }
-            if (obsolete == null)
+            if (contact == null)
             {
-                obsolete = new VolatileContact(name);
-                contacts.Add(obsolete);
+                contact = new VolatileContact(name);
+                contacts.Add(contact);
             }
             // The normalized number comes back through NormalizeNumberResult with the sign-in name
             // as the context.
-            parent.NormalizeNumber(obsolete.signinName, obsolete.phoneWork);
+            parent.NormalizeNumber(contact.signinName, contact.phoneWork);
         }
 
         string BuildSigninName(string h323, string email)
@@ -375,10 +373,10 @@ namespace pelvovo.OfficeIntegration
             // normalize reply is not already available in the reply...
             for (int i = 0; i < contacts.Count; i++)
             {
-                VolatileContact o = contacts[i];
-                if (o.signinName == signin)
+                VolatileContact previous = contacts[i];
+                if (previous.signinName == signin)
                 {
-                    contacts.Remove(o);
+                    contacts.Remove(previous);
                     break;
                 }
             }
@@ -460,15 +458,15 @@ namespace pelvovo.OfficeIntegration
             foreach (IntPtr ptr in ucObjects)
             {
                 UCOfficeIntegration uc = (UCOfficeIntegration)Marshal.GetObjectForIUnknown(ptr);
-                MessengerContact me = uc.contacts.GetContactById(myPBXId);
+                MessengerContact contact = uc.contacts.GetContactById(myPBXId);
 
-                if (me == null)
+                if (contact == null)
                 {
                     trace.Trace("OfficeIntegration({1}): RemoveContact: contact with id {0} does not exist", myPBXId, uc.id);
                     continue;
                 }
 
-                uc.contacts.Remove(me);
+                uc.contacts.Remove(contact);
             }
 
         }
@@ -477,15 +475,15 @@ namespace pelvovo.OfficeIntegration
             foreach (IntPtr ptr in ucObjects)
             {
                 UCOfficeIntegration uc = (UCOfficeIntegration)Marshal.GetObjectForIUnknown(ptr);
-                MessengerContact me = uc.contacts.GetContactById(myPBXId);
+                MessengerContact contact = uc.contacts.GetContactById(myPBXId);
 
-                if (me == null)
+                if (contact == null)
                 {
                     trace.Trace("OfficeIntegration({1}): RemoveContactCall: contact with id {0} does not exist", myPBXId, uc.id);
                     continue;
                 }
 
-                me.RemoveContactCall();
+                contact.RemoveContactCall();
             }
 
         }
@@ -495,15 +493,15 @@ namespace pelvovo.OfficeIntegration
             foreach (IntPtr ptr in ucObjects)
             {
                 UCOfficeIntegration uc = (UCOfficeIntegration)Marshal.GetObjectForIUnknown(ptr);
-                MessengerContact me = uc.contacts.GetContactById(myPBXId);
+                MessengerContact contact = uc.contacts.GetContactById(myPBXId);
 
-                if (me == null)
+                if (contact == null)
                 {
                     trace.Trace("OfficeIntegration({1}): AddContactCall: contact with id {0} does not exist", myPBXId, uc.id);
                     continue;
                 }
 
-                me.AddContactCall();
+                contact.AddContactCall();
             }
 
         }
@@ -520,40 +518,40 @@ namespace pelvovo.OfficeIntegration
             foreach (IntPtr ptr in ucObjects)
             {
                 UCOfficeIntegration uc = (UCOfficeIntegration)Marshal.GetObjectForIUnknown(ptr);
-                MessengerContact me = uc.contacts.GetContactById(myPBXId);
+                MessengerContact contact = uc.contacts.GetContactById(myPBXId);
 
-                if (me != null)
+                if (contact != null)
                 {
                     trace.Trace("OfficeIntegration({1}): AddContact: contact with id {0} already exists", myPBXId, uc.id);
                     continue;
                 }
 
-                me = uc.contacts.GetContactBySignin(sigName, null);
-                if (me == null)
-                    me = uc.contacts.GetContactByH323(h323);
+                contact = uc.contacts.GetContactBySignin(sigName, null);
+                if (contact == null)
+                    contact = uc.contacts.GetContactByH323(h323);
                 // A match that already carries a non-zero id is reused with the new id; a match
                 // with id 0 is left untouched and nothing is added.
-                if (me == null || me.MyPBXId != 0)
+                if (contact == null || contact.MyPBXId != 0)
                 {
-                    if (me != null)
+                    if (contact != null)
                     {
                         // this happens if h323 address is added second time (after removal) - update the id to the new stored id
-                        trace.Trace("OfficeIntegration({3}): AddContact: contact with h323 {0} already exists, updating id from {1} to {2}", h323, me.MyPBXId, myPBXId, uc.id);
-                        me.MyPBXId = myPBXId;
+                        trace.Trace("OfficeIntegration({3}): AddContact: contact with h323 {0} already exists, updating id from {1} to {2}", h323, contact.MyPBXId, myPBXId, uc.id);
+                        contact.MyPBXId = myPBXId;
                         continue;
                     }
 
                     // Only add contact to outlook if it has valid sigin name
-                    me = new MessengerContact(parent, trace, this, ptr);
-                    me.Init(myPBXId, "", sigName, h323, "", false, AVAILABILITY.APPEAR_OFFLINE, MISTATUS.UNKNOWN, "");
+                    contact = new MessengerContact(parent, trace, this, ptr);
+                    contact.Init(myPBXId, "", sigName, h323, "", false, AVAILABILITY.APPEAR_OFFLINE, MISTATUS.UNKNOWN, "");
                     // Availability is only applied together with a note.
                     if (note != null)
                     {
-                        me.Note = note;
-                        me.Availability = availability;
+                        contact.Note = note;
+                        contact.Availability = availability;
                     }
 
-                    uc.contacts.AddContact(me);
+                    uc.contacts.AddContact(contact);
                 }
             }
 
@@ -564,9 +562,9 @@ namespace pelvovo.OfficeIntegration
             foreach (IntPtr ptr in ucObjects)
             {
                 UCOfficeIntegration uc = (UCOfficeIntegration)Marshal.GetObjectForIUnknown(ptr);
-                MessengerContact me = uc.contacts.GetContactById(myPBXId);
+                MessengerContact contact = uc.contacts.GetContactById(myPBXId);
 
-                if (me == null)
+                if (contact == null)
                 {
                     trace.Trace("OfficeIntegration({1}): UpdateContactPresence: contact with id {0} does not exist", myPBXId, uc.id);
                     continue;
@@ -575,7 +573,7 @@ namespace pelvovo.OfficeIntegration
                 // Id 0 is the user's own contact, which is always reported as IM "open".
                 if (myPBXId == 0)
                     imStatus = "open";
-                me.SetMyPBXStatus(phoneStatus, imStatus, activity, note);
+                contact.SetMyPBXStatus(phoneStatus, imStatus, activity, note);
 
             }
 
@@ -588,22 +586,22 @@ namespace pelvovo.OfficeIntegration
             foreach (IntPtr ptr in ucObjects)
             {
                 UCOfficeIntegration uc = (UCOfficeIntegration)Marshal.GetObjectForIUnknown(ptr);
-                MessengerContact me = uc.contacts.GetContactById(myPBXId);
+                MessengerContact contact = uc.contacts.GetContactById(myPBXId);
 
                 // Lookup falls back from id to sign-in name; an empty name skips that fallback.
-                if (me == null && sigName != "")
+                if (contact == null && sigName != "")
                 {
-                    me = uc.contacts.GetContactBySignin(sigName, primaryEmail);
+                    contact = uc.contacts.GetContactBySignin(sigName, primaryEmail);
 
                 }
-                if (me == null)
+                if (contact == null)
                 {
                     if (h323 != "")
                     {
 
-                        me = new MessengerContact(parent, trace, this, ptr);
-                        me.Init(myPBXId, displayName, sigName, h323, number, false, AVAILABILITY.APPEAR_OFFLINE, MISTATUS.UNKNOWN, "");
-                        uc.contacts.AddContact(me);
+                        contact = new MessengerContact(parent, trace, this, ptr);
+                        contact.Init(myPBXId, displayName, sigName, h323, number, false, AVAILABILITY.APPEAR_OFFLINE, MISTATUS.UNKNOWN, "");
+                        uc.contacts.AddContact(contact);
                     }
                     else
                         trace.Trace("OfficeIntegration({1}): UpdateContact: contact with id {0} does not exist", myPBXId, uc.id);
@@ -615,15 +613,15 @@ namespace pelvovo.OfficeIntegration
                     {
                         // The contact is removed and re-added so that the collection's lookup by
                         // sign-in name stays consistent with the new name.
-                        if (me.iConAdv.SigninName != sigName)
+                        if (contact.iConAdv.SigninName != sigName)
                         {
-                            uc.contacts.Remove(me);
-                            me.SetSigninName(sigName);
-                            uc.contacts.AddContact(me);
+                            uc.contacts.Remove(contact);
+                            contact.SetSigninName(sigName);
+                            uc.contacts.AddContact(contact);
                         }
                     }
-                    me.SetFriendlyName(displayName);
-                    me.SetPhoneNumber(MPHONE_TYPE.WORK, number, false);
+                    contact.SetFriendlyName(displayName);
+                    contact.SetPhoneNumber(MPHONE_TYPE.WORK, number, false);
 
                 }
             }
