@@ -63,11 +63,11 @@ namespace myPBXwrap
         private bool sharingApplications = false;
         private int selectedApplicationInd;
         /// <summary>
-        /// Together with selectedApplicationHwndInd this identifies the selection, since a desktop
+        /// Together with selectedApplicationIsDesktop this identifies the selection, since a desktop
         /// and a window can share an Hwnd. A value of -1 means nothing is selected.
         /// </summary>
         private int selectedApplicationHwnd;
-        private int selectedApplicationHwndInd;
+        private int selectedApplicationIsDesktop;
         private int selectedParticipantInd;
         /// <summary>
         /// Together with selectedParticipantConf this identifies the participant, because the same
@@ -119,7 +119,7 @@ namespace myPBXwrap
             int app_box_x = 15;
             int app_box_y_app = 31;
             int app_box_y_part = 321;
-            System.Windows.Forms.Integration.ElementHost host1, host2;
+            System.Windows.Forms.Integration.ElementHost appListHost, participantListHost;
 
             if (ClientSize.Width > form_w)
             {
@@ -133,22 +133,22 @@ namespace myPBXwrap
                 app_box_y_part = app_box_y_part * ClientSize.Height / form_h;
             }
             // create the Application List WPF control
-            host1 = new System.Windows.Forms.Integration.ElementHost();
-            host1.Size = new System.Drawing.Size(app_width, app_height);
-            host1.Location = new System.Drawing.Point(app_box_x, app_box_y_app);
+            appListHost = new System.Windows.Forms.Integration.ElementHost();
+            appListHost.Size = new System.Drawing.Size(app_width, app_height);
+            appListHost.Location = new System.Drawing.Point(app_box_x, app_box_y_app);
             wpfAppctl = new myAppsControl(trace, this);
-            host1.Child = wpfAppctl;
+            appListHost.Child = wpfAppctl;
 
-            this.Controls.Add(host1);
+            this.Controls.Add(appListHost);
 
             // create the Participant List WPF control
-            host2 = new System.Windows.Forms.Integration.ElementHost();
-            host2.Size = new System.Drawing.Size(app_width, app_height);
-            host2.Location = new System.Drawing.Point(app_box_x, app_box_y_part);
+            participantListHost = new System.Windows.Forms.Integration.ElementHost();
+            participantListHost.Size = new System.Drawing.Size(app_width, app_height);
+            participantListHost.Location = new System.Drawing.Point(app_box_x, app_box_y_part);
             wpfPartCtl = new myPartControl(trace, this);
-            host2.Child = wpfPartCtl;
+            participantListHost.Child = wpfPartCtl;
 
-            this.Controls.Add(host2);
+            this.Controls.Add(participantListHost);
 
             // get the handle, so the ElementHost WPF control can interact
             this.Visible = true;
@@ -180,7 +180,7 @@ namespace myPBXwrap
             // during setup. -1 marks every selection as empty.
             selectedApplicationInd = -1;
             selectedApplicationHwnd = -1;
-            selectedApplicationHwndInd = -1;
+            selectedApplicationIsDesktop = -1;
             selectedParticipantInd = -1;
             selectedParticipantId = -1;
             selectedParticipantConf = -1;
@@ -238,7 +238,7 @@ namespace myPBXwrap
                     {
                         foreach (Application app in appList)
                         {
-                            if (app.Hwnd == selectedApplicationHwnd && app.is_desktop == selectedApplicationHwndInd)
+                            if (app.Hwnd == selectedApplicationHwnd && app.is_desktop == selectedApplicationIsDesktop)
                             {
                                 wpfAppctl.myShareButton.Visibility = System.Windows.Visibility.Collapsed;
                                 wpfAppctl.myUnshareButton.Visibility = System.Windows.Visibility.Visible;
@@ -356,7 +356,7 @@ namespace myPBXwrap
                     {
                         foreach(Application app in appList)
                         {
-                            if (app.Hwnd == selectedApplicationHwnd && app.is_desktop == selectedApplicationHwndInd)
+                            if (app.Hwnd == selectedApplicationHwnd && app.is_desktop == selectedApplicationIsDesktop)
                             {
                                 wpfAppctl.myShareButton.Visibility = System.Windows.Visibility.Collapsed;
                                 wpfAppctl.myUnshareButton.Visibility = System.Windows.Visibility.Visible;
@@ -538,7 +538,7 @@ namespace myPBXwrap
                 applications = null;
                 selectedApplicationInd = -1;
                 selectedApplicationHwnd = -1;
-                selectedApplicationHwndInd = -1;
+                selectedApplicationIsDesktop = -1;
                 updatingApplicationsSem.Release();
                 wpfAppctl.myShareButton.Visibility = System.Windows.Visibility.Collapsed;
                 wpfAppctl.myUnshareButton.Visibility = System.Windows.Visibility.Collapsed;
@@ -763,18 +763,18 @@ namespace myPBXwrap
             if ((applications != null) && (index >= 0) && (index < applications.Length))
             {
                 // Reselecting the same entry returns early, so no second bitmap is requested.
-                if ((selectedApplicationHwnd != applications[index].Hwnd) || (selectedApplicationHwndInd != applications[index].is_desktop))
+                if ((selectedApplicationHwnd != applications[index].Hwnd) || (selectedApplicationIsDesktop != applications[index].is_desktop))
                 {
                     Trace.Trace("Update values! " + index + " ="+applications[index].Hwnd+" indConf="+applications[index].is_desktop);
                     selectedApplicationHwnd = applications[index].Hwnd;
-                    selectedApplicationHwndInd = applications[index].is_desktop;
+                    selectedApplicationIsDesktop = applications[index].is_desktop;
                     selectedApplicationInd = index;
                     if (sharingApplications)
                     {
                         bool app_available = false, desk_available = false;
                         foreach (Application app in appList)
                         {
-                            if (app.Hwnd == selectedApplicationHwnd && app.is_desktop == selectedApplicationHwndInd)
+                            if (app.Hwnd == selectedApplicationHwnd && app.is_desktop == selectedApplicationIsDesktop)
                             {
                                 wpfAppctl.myUnshareButton.Visibility = System.Windows.Visibility.Visible;
                                 wpfAppctl.myShareButton.Visibility = System.Windows.Visibility.Collapsed;
@@ -816,7 +816,7 @@ namespace myPBXwrap
                         {
                             // The scale arguments are current size over design size, so a 380x356
                             // client gives 1.0 and 1.0.
-                            CollaborationDll.GetApplicationBitmap(selectedApplicationHwnd, selectedApplicationHwndInd, 0, (float)ClientSize.Width / form_w, (float)ClientSize.Height / form_h);
+                            CollaborationDll.GetApplicationBitmap(selectedApplicationHwnd, selectedApplicationIsDesktop, 0, (float)ClientSize.Width / form_w, (float)ClientSize.Height / form_h);
                         }
                         updatingApplicationsSem.Release();
                     }
@@ -835,7 +835,7 @@ namespace myPBXwrap
             // would be -1.
             if ((userPreview != null) && (wpfAppctl.myCombo.SelectedIndex != -1))
             {
-                CollaborationDll.GetApplicationBitmap(selectedApplicationHwnd, selectedApplicationHwndInd, 0, (float)ClientSize.Width / form_w, (float)ClientSize.Height / form_h);
+                CollaborationDll.GetApplicationBitmap(selectedApplicationHwnd, selectedApplicationIsDesktop, 0, (float)ClientSize.Width / form_w, (float)ClientSize.Height / form_h);
             }
             updatingApplicationsSem.Release();
         }
@@ -857,7 +857,7 @@ namespace myPBXwrap
                     if (app != null)
                     {
                         app.shared = false;
-                        if (app.Hwnd == selectedApplicationHwnd && app.is_desktop == selectedApplicationHwndInd)
+                        if (app.Hwnd == selectedApplicationHwnd && app.is_desktop == selectedApplicationIsDesktop)
                         {
                             app.selected = true;
                             selected_available = true;
@@ -878,7 +878,7 @@ namespace myPBXwrap
             // during the rebuild, so it ends on that entry's new index.
             selectedApplicationInd = -1;
             selectedApplicationHwnd = -1;
-            selectedApplicationHwndInd = -1;
+            selectedApplicationIsDesktop = -1;
             if (!selected_available)
             {
                 wpfAppctl.myCombo.SelectedIndex = -1;
@@ -925,7 +925,7 @@ namespace myPBXwrap
                         {
                             selectedApplicationInd = cnt;
                             selectedApplicationHwnd = app.Hwnd;
-                            selectedApplicationHwndInd = app.is_desktop;
+                            selectedApplicationIsDesktop = app.is_desktop;
                         }
                         appsArray[cnt++] = app;
                         break;
@@ -973,7 +973,7 @@ namespace myPBXwrap
                         {
                             selectedApplicationInd = cnt;
                             selectedApplicationHwnd = app.Hwnd;
-                            selectedApplicationHwndInd = app.is_desktop;
+                            selectedApplicationIsDesktop = app.is_desktop;
                         }
                         appsArray[cnt++] = app;
                     }
@@ -991,7 +991,7 @@ namespace myPBXwrap
                     }
                     if (bitmaps)
                     {
-                        CollaborationDll.GetApplicationBitmap(selectedApplicationHwnd, selectedApplicationHwndInd, 0, (float)ClientSize.Width / form_w, (float)ClientSize.Height / form_h);
+                        CollaborationDll.GetApplicationBitmap(selectedApplicationHwnd, selectedApplicationIsDesktop, 0, (float)ClientSize.Width / form_w, (float)ClientSize.Height / form_h);
                     }
                 }
             }
@@ -1001,7 +1001,7 @@ namespace myPBXwrap
                 // request below uses applications[0] directly.
                 selectedApplicationInd = -1;
                 selectedApplicationHwnd = -1;
-                selectedApplicationHwndInd = -1;
+                selectedApplicationIsDesktop = -1;
                 if (wpfAppctl.myCombo.Items.Count > 0)
                 {
                     Trace.Trace("rearrange_list set index");
@@ -1025,25 +1025,25 @@ namespace myPBXwrap
             updatingApplicationsSem.WaitOne();
 
             this.applications = applications;
-            Trace.Trace("UpdateApplications " + (applications != null ? applications.Length : 0) + " apps=" + appList.Count + " Index="+wpfAppctl.myCombo.SelectedIndex+ " app="+selectedApplicationHwnd + " appConf="+selectedApplicationHwndInd);
+            Trace.Trace("UpdateApplications " + (applications != null ? applications.Length : 0) + " apps=" + appList.Count + " Index="+wpfAppctl.myCombo.SelectedIndex+ " app="+selectedApplicationHwnd + " appConf="+selectedApplicationIsDesktop);
             if (applications != null && applications.Length > 0)
             {
                 // Iterates over a copy because entries are removed from appList inside the loop.
-                List<Application> control_lst = new List<Application>(appList);
-                foreach (Application control_app in control_lst)
+                List<Application> sharedCopy = new List<Application>(appList);
+                foreach (Application sharedApp in sharedCopy)
                 {
-                    bool desk_available = false;
+                    bool stillListed = false;
                     foreach (Application app in applications)
                     {
-                        if (app.Hwnd == control_app.Hwnd && app.is_desktop == control_app.is_desktop)
+                        if (app.Hwnd == sharedApp.Hwnd && app.is_desktop == sharedApp.is_desktop)
                         {
-                            desk_available = true;
+                            stillListed = true;
                             break;
                         }
                     }
-                    if (!desk_available)
+                    if (!stillListed)
                     {
-                        appList.Remove(control_app);
+                        appList.Remove(sharedApp);
                         if(appList.Count == 0)
                         {
                             wpfAppctl.myUnshareButton.Visibility = System.Windows.Visibility.Collapsed;
@@ -1391,7 +1391,7 @@ namespace myPBXwrap
 
         }
         #endregion
-        #region Comun
+        #region Common
         /// <summary>
         /// Checks for the desktop in the list of applications and start sharing for testing purposes.
         /// </summary>
@@ -1431,12 +1431,12 @@ namespace myPBXwrap
 
             // The backend is asked first and the entry is recorded locally regardless of the
             // outcome.
-            userPreview.startSharingApplication(selectedApplicationHwnd, selectedApplicationHwndInd, false);
+            userPreview.startSharingApplication(selectedApplicationHwnd, selectedApplicationIsDesktop, false);
 
             // always insert at the end, once
-            Application app2 = new Application(selectedApplicationHwnd, "", selectedApplicationHwndInd);
-            if (!appList.Exists(a => a.Hwnd == app2.Hwnd && a.is_desktop == app2.is_desktop))
-                appList.Add(app2);
+            Application sharedApp = new Application(selectedApplicationHwnd, "", selectedApplicationIsDesktop);
+            if (!appList.Exists(a => a.Hwnd == sharedApp.Hwnd && a.is_desktop == sharedApp.is_desktop))
+                appList.Add(sharedApp);
             sharingApplications = true;
             rearrange_list(false);
             updatingApplicationsSem.Release();
@@ -1453,10 +1453,10 @@ namespace myPBXwrap
             // selected they hold -1.
             updatingApplicationsSem.WaitOne();
 
-            userPreview.startSharingApplication(selectedApplicationHwnd, selectedApplicationHwndInd, false);
+            userPreview.startSharingApplication(selectedApplicationHwnd, selectedApplicationIsDesktop, false);
 
             // always insert at the end
-            Application app = new Application(selectedApplicationHwnd, "", selectedApplicationHwndInd);
+            Application app = new Application(selectedApplicationHwnd, "", selectedApplicationIsDesktop);
             appList.Add(app);
             sharingApplications = true;
             rearrange_list(false);
@@ -1473,9 +1473,9 @@ namespace myPBXwrap
 
             updatingApplicationsSem.WaitOne();
 
-            userPreview.stopSharingApplication(selectedApplicationHwnd, selectedApplicationHwndInd);
+            userPreview.stopSharingApplication(selectedApplicationHwnd, selectedApplicationIsDesktop);
 
-            appList.RemoveAll(app => app.Hwnd == selectedApplicationHwnd && app.is_desktop == selectedApplicationHwndInd);
+            appList.RemoveAll(app => app.Hwnd == selectedApplicationHwnd && app.is_desktop == selectedApplicationIsDesktop);
             if (appList.Count == 0)
             {
                 sharingApplications = false;
@@ -1489,7 +1489,7 @@ namespace myPBXwrap
             {
                 selectedApplicationInd = -1;
                 selectedApplicationHwnd = -1;
-                selectedApplicationHwndInd = -1;
+                selectedApplicationIsDesktop = -1;
                 wpfAppctl.myCombo.SelectedIndex = -1;
                 var tb = wpfAppctl.myCombo.Template.FindName("PART_EditableTextBox", wpfAppctl.myCombo) as System.Windows.Controls.TextBox;
                 tb.Visibility = System.Windows.Visibility.Visible;
@@ -1507,13 +1507,13 @@ namespace myPBXwrap
                 // moves there and Unshare is shown.
                 selectedApplicationInd = 0;
                 selectedApplicationHwnd = applications[0].Hwnd;
-                selectedApplicationHwndInd = applications[0].is_desktop;
+                selectedApplicationIsDesktop = applications[0].is_desktop;
                 wpfAppctl.myCombo.SelectedIndex = 0;
                 wpfAppctl.myShareButton.Visibility = System.Windows.Visibility.Collapsed;
                 wpfAppctl.myUnshareButton.Visibility = System.Windows.Visibility.Visible;
                 if (userPreview != null)
                 {
-                    CollaborationDll.GetApplicationBitmap(selectedApplicationHwnd, selectedApplicationHwndInd, 0, (float)ClientSize.Width / form_w, (float)ClientSize.Height / form_h);
+                    CollaborationDll.GetApplicationBitmap(selectedApplicationHwnd, selectedApplicationIsDesktop, 0, (float)ClientSize.Width / form_w, (float)ClientSize.Height / form_h);
                 }
                 else
                 {

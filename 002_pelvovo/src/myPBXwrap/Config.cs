@@ -27,28 +27,28 @@ namespace myPBXwrap
 
             // These are the key codes for F1 to F12. The modifier values are single bits, so
             // OR-ing two of them gives a distinct combined modifier.
-            int[] HotKeys = new int[] { 112, 113, 114, 115, 116, 117, 118, 119, 120, 121, 122, 123 };
-            int[] ModifierKeys = new int[] { 1, 2, 4, 8 };
+            int[] functionKeys = new int[] { 112, 113, 114, 115, 116, 117, 118, 119, 120, 121, 122, 123 };
+            int[] modifiers = new int[] { 1, 2, 4, 8 };
 
             // Take all sorts of valid hotkeys and build a Collection of them with some nested loops
 
             HotkeyCombo.Items.Add(new HotKey.HotKeyObject(Keys.None, new HotKey.MODKEY(0)));
 
             // All Hotkeys from F1 - F12
-            foreach (var hotKey in HotKeys)
+            foreach (var hotKey in functionKeys)
             {
                 // Only a hotkey without any modifier key
                 HotkeyCombo.Items.Add(new HotKey.HotKeyObject((Keys)hotKey, new HotKey.MODKEY(0)));
 
                 // Individual modifier for each hotkey
-                foreach (var modifier in ModifierKeys)
+                foreach (var modifier in modifiers)
                 {
                     HotkeyCombo.Items.Add(new HotKey.HotKeyObject((Keys)hotKey, new HotKey.MODKEY(modifier)));
 
                     // Double modifiers per hotkey
                     // (only add the stuff above the diagonal, we don't need the combination 1+2 and 2+1 for plethora of
                     //  reasons, like they're the same)
-                    foreach (var modifier2 in ModifierKeys)
+                    foreach (var modifier2 in modifiers)
                     {
                         // Only pairs with modifier2 above modifier are added, so each two-modifier
                         // combination appears once. Each function key gets 1 + 4 + 6 = 11 entries,
@@ -313,7 +313,7 @@ namespace myPBXwrap
 
 			// Bit 1 of ConfigHideMask hides both the myPBX tab and the softphone tab. Bit 64 hides
 			// only the softphone tab.
-			if (string.IsNullOrWhiteSpace(parent.config.SoftwarephonePath) || (parent.config.ConfigHideMask & 1) != 0)
+			if (string.IsNullOrWhiteSpace(parent.config.SoftwarephonePath) || (parent.config.ConfigHideMask & (int)ConfigHide.ADMIN) != 0)
             {
                 this.tabControl1.TabPages.Remove(this.tabPageSoftwarephone);
             }
@@ -330,12 +330,12 @@ namespace myPBXwrap
 
 			// Removing a page that is already gone is harmless, so overlapping conditions such as
 			// bit 8 and !VideoSupported can both apply.
-			if ((parent.config.ConfigHideMask & 1) != 0) this.tabControl1.TabPages.Remove(this.tabPageMyPBX);
-			if ((parent.config.ConfigHideMask & 4) != 0) this.tabControl1.TabPages.Remove(this.tabPageOffice);
-			if ((parent.config.ConfigHideMask & 8) != 0) this.tabControl1.TabPages.Remove(this.tabPageVideo);
-			if ((parent.config.ConfigHideMask & 16) != 0) this.tabControl1.TabPages.Remove(this.tabPageExternalApplication);
-			if ((parent.config.ConfigHideMask & 64) != 0) this.tabControl1.TabPages.Remove(this.tabPageSoftwarephone);
-			if ((parent.config.ConfigHideMask & 32) != 0) this.traceLink.Hide();
+			if ((parent.config.ConfigHideMask & (int)ConfigHide.ADMIN) != 0) this.tabControl1.TabPages.Remove(this.tabPageMyPBX);
+			if ((parent.config.ConfigHideMask & (int)ConfigHide.OFFICE) != 0) this.tabControl1.TabPages.Remove(this.tabPageOffice);
+			if ((parent.config.ConfigHideMask & (int)ConfigHide.VIDEO) != 0) this.tabControl1.TabPages.Remove(this.tabPageVideo);
+			if ((parent.config.ConfigHideMask & (int)ConfigHide.EXTERNAL) != 0) this.tabControl1.TabPages.Remove(this.tabPageExternalApplication);
+			if ((parent.config.ConfigHideMask & (int)ConfigHide.SOFTWAREPHONE) != 0) this.tabControl1.TabPages.Remove(this.tabPageSoftwarephone);
+			if ((parent.config.ConfigHideMask & (int)ConfigHide.TRACE) != 0) this.traceLink.Hide();
         }
 
         private void CancelBtn_Click(object sender, EventArgs e)
@@ -456,18 +456,18 @@ namespace myPBXwrap
 				parent.config.Restart = true;
 			}
 
-            int traceEvent = OfficePresenceLoggingCheck.Checked ? 1 : 0;
+            int officeTraceEnabled = OfficePresenceLoggingCheck.Checked ? 1 : 0;
             // Recording whether tracing changed lets the office-trace toggle be handled separately
             // from a full restart.
-            parent.config.OfficeTraceChanged = (parent.config.OfficeTraceEnabled != traceEvent);
-            parent.config.OfficeTraceEnabled = traceEvent;
+            parent.config.OfficeTraceChanged = (parent.config.OfficeTraceEnabled != officeTraceEnabled);
+            parent.config.OfficeTraceEnabled = officeTraceEnabled;
             parent.config.OutlookSearchEnabled = OutlookContactSearchCheck.Checked;
 
             var chosenHotKey = (HotKey.HotKeyObject)HotkeyCombo.SelectedItem;
             // SelectedItem is non-null here only because Config_Load always selects at least the
             // None entry.
-            parent.config.HotKey = (int)((HotKey.HotKeyObject)HotkeyCombo.SelectedItem).HotKey;
-            parent.config.HotKeyMod = ((HotKey.HotKeyObject)HotkeyCombo.SelectedItem).Modifier.type;
+            parent.config.HotKey = (int)chosenHotKey.HotKey;
+            parent.config.HotKeyMod = chosenHotKey.Modifier.type;
 
 			if (this.parent.config.VideoEnabled != VideoEnabledCheck.Checked)
 			{

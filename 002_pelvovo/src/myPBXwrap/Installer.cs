@@ -56,8 +56,7 @@ namespace myPBXwrap
         {
             // Only the exact value "1" means all users; a missing key or any other value falls
             // back to the current user only.
-            bool allUsers = Context.Parameters.ContainsKey("allusers") && Context.Parameters["allusers"] == "1";
-            return allUsers;
+            return Context.Parameters.ContainsKey("allusers") && Context.Parameters["allusers"] == "1";
         }
 
         /// <summary>
@@ -108,16 +107,16 @@ namespace myPBXwrap
         {
             try
             {
-                RegistryKey cu = root.CreateSubKey(handler);
-                cu.SetValue("", "URL:" + handler + " Protocol");
-                cu.SetValue("URL Protocol", "");
+                RegistryKey handlerKey = root.CreateSubKey(handler);
+                handlerKey.SetValue("", "URL:" + handler + " Protocol");
+                handlerKey.SetValue("URL Protocol", "");
 
-                RegistryKey ico = cu.CreateSubKey("DefaultIcon");
+                RegistryKey iconKey = handlerKey.CreateSubKey("DefaultIcon");
                 // Trailing slashes are trimmed so exactly one backslash joins the folder and the
                 // file. For example, "C:\App\" gives "C:\App\myPBX.exe,0".
-                ico.SetValue("", Context.Parameters["targetdir"].TrimEnd(new char[] { '\\', '/' }) + "\\myPBX.exe,0");
+                iconKey.SetValue("", Context.Parameters["targetdir"].TrimEnd(new char[] { '\\', '/' }) + "\\myPBX.exe,0");
 
-                RegistryKey shell = cu.CreateSubKey("shell");
+                RegistryKey shell = handlerKey.CreateSubKey("shell");
                 RegistryKey open = shell.CreateSubKey("open");
                 RegistryKey command = open.CreateSubKey("command");
                 // Links open in myPBXDial.exe, not in myPBX.exe. "%1" passes the whole clicked
@@ -126,8 +125,8 @@ namespace myPBXwrap
                 command.Close();
                 open.Close();
                 shell.Close();
-                ico.Close();
-                cu.Close();
+                iconKey.Close();
+                handlerKey.Close();
             }
             catch (Exception)
             {
@@ -244,9 +243,9 @@ namespace myPBXwrap
                     {
                         // The IM provider is always written for the current user, even on an
                         // all-users install.
-                        RegistryKey imprv = Registry.CurrentUser.CreateSubKey("Software\\IM Providers");
-                        imprv.SetValue("DefaultIMApp", Context.Parameters["officeprovider"]);
-                        imprv.Close();
+                        RegistryKey imProvidersKey = Registry.CurrentUser.CreateSubKey("Software\\IM Providers");
+                        imProvidersKey.SetValue("DefaultIMApp", Context.Parameters["officeprovider"]);
+                        imProvidersKey.Close();
                     }
 
                     if (!String.IsNullOrWhiteSpace(Context.Parameters["url"]))
@@ -280,10 +279,10 @@ namespace myPBXwrap
                     }
                     else if (!String.IsNullOrWhiteSpace(Context.Parameters["autoappearoffline"]))
                     {
-                        int c = 0;
-                        try { c = Int32.Parse(Context.Parameters["autoappearoffline"]); }
+                        int minutes = 0;
+                        try { minutes = Int32.Parse(Context.Parameters["autoappearoffline"]); }
                         catch { };
-                        pelvovo.SetValue("autoAppearOffline", (c > 0) ? c : 0);
+                        pelvovo.SetValue("autoAppearOffline", (minutes > 0) ? minutes : 0);
                     }
                     else
                     {
@@ -360,15 +359,15 @@ namespace myPBXwrap
                     // the value.
                     if (Context.Parameters["docking"] == "none")
                     {
-                        pelvovo.SetValue("docking", 0);
+                        pelvovo.SetValue("docking", (int)DockingMode.DOCK_NONE);
                     }
                     else if (Context.Parameters["docking"] == "left")
                     {
-                        pelvovo.SetValue("docking", 1);
+                        pelvovo.SetValue("docking", (int)DockingMode.DOCK_LEFT);
                     }
                     else if (Context.Parameters["docking"] == "right")
                     {
-                        pelvovo.SetValue("docking", 2);
+                        pelvovo.SetValue("docking", (int)DockingMode.DOCK_RIGHT);
                     }
                     else
                     {
@@ -377,11 +376,11 @@ namespace myPBXwrap
 
                     if (!String.IsNullOrWhiteSpace(Context.Parameters["hotkey"]))
                     {
-                        int c = 0;
+                        int hotKey = 0;
                         // A value that is not numeric is stored as 0 instead of being removed.
-                        try { c = Int32.Parse(Context.Parameters["hotkey"]); }
+                        try { hotKey = Int32.Parse(Context.Parameters["hotkey"]); }
                         catch { };
-                        pelvovo.SetValue("HotKey", c);
+                        pelvovo.SetValue("HotKey", hotKey);
                     }
                     else
                     {
@@ -389,10 +388,10 @@ namespace myPBXwrap
                     }
                     if (!String.IsNullOrWhiteSpace(Context.Parameters["hotkeymod"]))
                     {
-                        int c = 0;
-                        try { c = Int32.Parse(Context.Parameters["hotkeymod"]); }
+                        int hotKeyMod = 0;
+                        try { hotKeyMod = Int32.Parse(Context.Parameters["hotkeymod"]); }
                         catch { };
-                        pelvovo.SetValue("HotKeyMod", c);
+                        pelvovo.SetValue("HotKeyMod", hotKeyMod);
                     }
                     else
                     {
@@ -401,11 +400,11 @@ namespace myPBXwrap
                     // Hotkey action mapping: copy is 0 and show is 1.
                     if (Context.Parameters["hotkeyaction"] == "copy")
                     {
-                        pelvovo.SetValue("HotKeyAction", 0);
+                        pelvovo.SetValue("HotKeyAction", (int)HotkeyAction.COPY);
                     }
                     else if (Context.Parameters["hotkeyaction"] == "show")
                     {
-                        pelvovo.SetValue("HotKeyAction", 1);
+                        pelvovo.SetValue("HotKeyAction", (int)HotkeyAction.SHOW);
                     }
                     else
                     {
@@ -525,11 +524,11 @@ namespace myPBXwrap
                                     string userSubpath = userSubKeys[i] + "\\" + runPath;
                                     try
                                     {
-                                        RegistryKey rkApp2 = users.OpenSubKey(userSubpath, true);
+                                        RegistryKey userRunKey = users.OpenSubKey(userSubpath, true);
                                         // A missing value is no error, so the key is closed for every
                                         // user; a missing Run key is skipped by the inner catch.
-                                        rkApp2.DeleteValue("pelvovo myPBX", false);
-                                        rkApp2.Close();
+                                        userRunKey.DeleteValue("pelvovo myPBX", false);
+                                        userRunKey.Close();
                                     }
                                     catch { }
                                 }

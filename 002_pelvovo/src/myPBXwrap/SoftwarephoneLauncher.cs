@@ -86,7 +86,6 @@ namespace myPBXwrap
                         !string.IsNullOrWhiteSpace(password);
 
                     {
-                        ExecutablePath = ExecutablePath;
                         GatekeeperId = gatekeeperId;
                         GatekeeperPrimaryAddress = gatekeeperPrimaryAddress;
                         GatekeeperSecondaryAddress = gatekeeperSecondaryAddress;

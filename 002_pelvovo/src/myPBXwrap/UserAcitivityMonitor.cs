@@ -3,7 +3,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
-// BEGIN IGNORE PMD 
 namespace myPBXwrap
 {
 	class UserAcitivityMonitor
@@ -159,4 +158,3 @@ namespace myPBXwrap
 		}
 	}
 }
-// END IGNORE PMD

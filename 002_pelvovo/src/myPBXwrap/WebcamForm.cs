@@ -440,7 +440,7 @@ namespace myPBXwrap
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void configButton_Click(object sender, EventArgs e)
         {
             if (user != null)
             {
@@ -572,7 +572,7 @@ namespace myPBXwrap
             this.configButton.Text = "Settings";
             this.configButton.UseVisualStyleBackColor = true;
             this.configButton.BackColor = System.Windows.Forms.Control.DefaultBackColor;
-            this.configButton.Click += new System.EventHandler(this.button1_Click);
+            this.configButton.Click += new System.EventHandler(this.configButton_Click);
             // 
             // controls
             // 

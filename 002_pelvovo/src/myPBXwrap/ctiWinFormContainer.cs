@@ -280,7 +280,7 @@ namespace myPBXwrap
                 string windowsLogin;
                 try
                 {
-                    windowsLogin = System.Security.Principal.WindowsIdentity.GetCurrent().Name.ToString();
+                    windowsLogin = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
                 }
                 catch
                 {

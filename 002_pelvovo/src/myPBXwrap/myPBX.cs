@@ -55,7 +55,7 @@ namespace myPBXwrap
                 return;
             }
             //change control button
-            TextBox myPart = (TextBox)myCombo.Template.FindName("PART_EditableTextBox", myCombo);
+            TextBox editableTextBox = (TextBox)myCombo.Template.FindName("PART_EditableTextBox", myCombo);
 
             // With no selection, the editable text shows, Control is greyed and disabled, and
             // Release is hidden. With a selection, the text is hidden and Control is enabled, but
@@ -63,14 +63,14 @@ namespace myPBXwrap
             if (index == -1)
             {
                 //editable text and control button
-                myPart.Visibility = Visibility.Visible;
+                editableTextBox.Visibility = Visibility.Visible;
                 myControlButton.IsEnabled = false;
                 myControlButton.Foreground = Brushes.Gray;
                 myControlButton.Visibility = Visibility.Visible;
                 myUncontrolButton.Visibility = Visibility.Hidden;
             } else
             {
-                myPart.Visibility = Visibility.Hidden;
+                editableTextBox.Visibility = Visibility.Hidden;
                 myControlButton.IsEnabled = true;
                 myControlButton.Foreground = Brushes.White;
                 myControlButton.Visibility = Visibility.Visible;
