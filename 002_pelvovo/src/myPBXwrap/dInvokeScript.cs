@@ -1,8 +1,3 @@
-#region Using directives
-
-
-#endregion
-
 namespace myPBXwrap
 {
     /// <summary>
