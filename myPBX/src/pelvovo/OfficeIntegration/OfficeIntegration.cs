@@ -17,7 +17,7 @@ namespace pelvovo.OfficeIntegration
         ITrace trace;
         bool   active = false;
         string domain = "";
-        AutoResetEvent autoReset;
+        AutoResetEvent allObjectsReleased;
 
         //Garbage collection artifacts
         uint _nMainThreadID;
@@ -40,7 +40,7 @@ namespace pelvovo.OfficeIntegration
         {
             this.parent = parent;
             this.trace = trace;
-            autoReset = new AutoResetEvent(false);
+            allObjectsReleased = new AutoResetEvent(false);
         }
 
         static void GarbageCollect(Object stateInfo)
@@ -145,7 +145,7 @@ namespace pelvovo.OfficeIntegration
                 catch (Exception)
                 {
                 }
-                autoReset.Set();
+                allObjectsReleased.Set();
             }
             return refCnt;
         }
@@ -191,7 +191,7 @@ namespace pelvovo.OfficeIntegration
             }
         }
 
-        void CheckGarbageCollection(bool ret)
+        void CheckGarbageCollection(bool shutdownNotified)
         {
             long refcount = Interlocked.Read(ref _nLockCnt);
 
@@ -201,18 +201,18 @@ namespace pelvovo.OfficeIntegration
             // Waiting only makes sense when the shutdown notifications all succeeded, objects
             // still hold locks and no COM interface has faulted; otherwise the event may never be
             // set.
-            if (ret && refcount > 0 && !exceptionHandled)
+            if (shutdownNotified && refcount > 0 && !exceptionHandled)
             {
 
                 // Wait on garbage collection to finish
-                bool signaled = autoReset.WaitOne(5000);
+                bool signaled = allObjectsReleased.WaitOne(5000);
                 trace.Trace("OfficeIntegration: Garbage collection finished: {0}", signaled);
             }
             else if (exceptionHandled)
             {
                 trace.Trace("OfficeIntegration: No Garbage collection as there has been an exception on one COM interface");
             }
-            else if (!ret)
+            else if (!shutdownNotified)
             {
                 trace.Trace("OfficeIntegration: No Garbage collection as uc_OnAppShutdown failed");
             }
@@ -229,13 +229,13 @@ namespace pelvovo.OfficeIntegration
             UpAndRunning(0);
 
             // send global status updatte
-            bool ret = true;
+            bool shutdownNotified = true;
             foreach (IntPtr ptr in ucObjects)
             {
                 UCOfficeIntegration uc = (UCOfficeIntegration)Marshal.GetObjectForIUnknown(ptr);
-                // Any single failed shutdown notification makes ret false and skips the wait for
+                // Any single failed shutdown notification makes shutdownNotified false and skips the wait for
                 // garbage collection.
-                ret &= uc.uc_OnAppShutdown();
+                shutdownNotified &= uc.uc_OnAppShutdown();
                 Marshal.Release(ptr);
                 uc = null;
             }
@@ -244,7 +244,7 @@ namespace pelvovo.OfficeIntegration
             System.GC.Collect();
 
             // check garbage coll.
-            CheckGarbageCollection(ret);
+            CheckGarbageCollection(shutdownNotified);
 
         }
 
