@@ -27,7 +27,7 @@ namespace myPBXwrap
 
             // These are the key codes for F1 to F12. The modifier values are single bits, so
             // OR-ing two of them gives a distinct combined modifier.
-            int[] functionKeys = new int[] { 112, 113, 114, 115, 116, 117, 118, 119, 120, 121, 122, 123 };
+            Keys[] functionKeys = new Keys[] { Keys.F1, Keys.F2, Keys.F3, Keys.F4, Keys.F5, Keys.F6, Keys.F7, Keys.F8, Keys.F9, Keys.F10, Keys.F11, Keys.F12 };
             int[] modifiers = new int[] { 1, 2, 4, 8 };
 
             // Take all sorts of valid hotkeys and build a Collection of them with some nested loops
@@ -38,12 +38,12 @@ namespace myPBXwrap
             foreach (var hotKey in functionKeys)
             {
                 // Only a hotkey without any modifier key
-                HotkeyCombo.Items.Add(new HotKey.HotKeyObject((Keys)hotKey, new HotKey.MODKEY(0)));
+                HotkeyCombo.Items.Add(new HotKey.HotKeyObject(hotKey, new HotKey.MODKEY(0)));
 
                 // Individual modifier for each hotkey
                 foreach (var modifier in modifiers)
                 {
-                    HotkeyCombo.Items.Add(new HotKey.HotKeyObject((Keys)hotKey, new HotKey.MODKEY(modifier)));
+                    HotkeyCombo.Items.Add(new HotKey.HotKeyObject(hotKey, new HotKey.MODKEY(modifier)));
 
                     // Double modifiers per hotkey
                     // (only add the stuff above the diagonal, we don't need the combination 1+2 and 2+1 for plethora of
@@ -54,7 +54,7 @@ namespace myPBXwrap
                         // combination appears once. Each function key gets 1 + 4 + 6 = 11 entries,
                         // so the list holds 1 + 12 × 11 = 133 items.
                         if (modifier2 > modifier)
-                            HotkeyCombo.Items.Add(new HotKey.HotKeyObject((Keys)hotKey, new HotKey.MODKEY(modifier2 | modifier)));
+                            HotkeyCombo.Items.Add(new HotKey.HotKeyObject(hotKey, new HotKey.MODKEY(modifier2 | modifier)));
                     }
                 }
             }
@@ -66,8 +66,7 @@ namespace myPBXwrap
             {
                 traceLink.Visible = false;
                 tracePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\pelvovo\\myPBX";
-                var exists = System.IO.Directory.Exists(tracePath);
-                traceLink.Visible = exists;
+                traceLink.Visible = System.IO.Directory.Exists(tracePath);
             }
             catch
             {
@@ -81,8 +80,7 @@ namespace myPBXwrap
                 // This runs before the OfficePresenceEnabled check below, which may hide the link
                 // again regardless of the result.
                 officeTracePath = parent.config.OfficeTracePath;
-                var exists = System.IO.Directory.Exists(officeTracePath);
-                linkOfficePresenceTrace.Visible = exists;
+                linkOfficePresenceTrace.Visible = System.IO.Directory.Exists(officeTracePath);
             }
             catch
             {
@@ -398,7 +396,7 @@ namespace myPBXwrap
 
 		private void SaveBtn_Click(object sender, EventArgs e)
         {
-            // Load correct value for auto offline combo
+            // Store the chosen value of the auto offline combo
             int timeout = 0; // never
             // Index order must match the AutoPresenceCombo items built in LoadLanguage: never, 1,
             // 5, 10 and 15 minutes.

@@ -547,7 +547,7 @@ namespace myPBXwrap
         /// </summary>
         private void DeleteConfig()
         {
-            bool allUsers = Context.Parameters.ContainsKey("allusers") && Context.Parameters["allusers"] == "1";
+            bool allUsers = AllUsers();
             RegistryKey root = allUsers ? Registry.LocalMachine : Registry.CurrentUser;
             try { root.DeleteSubKeyTree(path, false); }
             catch
@@ -634,7 +634,7 @@ namespace myPBXwrap
         /// </summary>
         private void RunRegAsm(bool register)
         {
-            if (Context.Parameters.ContainsKey("allusers") && Context.Parameters["allusers"] == "1")
+            if (AllUsers())
             {
                 AppDomain.CurrentDomain.SetPrincipalPolicy(PrincipalPolicy.WindowsPrincipal);
                 WindowsIdentity identity = WindowsIdentity.GetCurrent();
